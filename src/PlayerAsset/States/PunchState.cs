@@ -1,0 +1,28 @@
+using UnityEngine;
+
+namespace MyBlocks.PlayerAsset.States
+{
+    /// <summary>
+    /// Holds its layer at full weight and mirrors a left-facing player during the punch. Exit
+    /// resets both the weight and the scale.
+    /// </summary>
+    public class PunchState : StateMachineBehaviour
+    {
+        PlayerAnimator _p;
+        public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            animator.SetLayerWeight(layerIndex, 1);
+            _p = animator.GetComponent<PlayerAnimator>();
+            _p.StartPunchInternal();
+            if (!_p.FacingRight())
+                _p.Mirror(-1);
+        }
+
+        public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            animator.SetLayerWeight(layerIndex, 0);
+            _p.Mirror(1);
+            _p.EndPunchInternal();
+        }
+    }
+}
