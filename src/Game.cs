@@ -1,7 +1,5 @@
-using Cinemachine;
 using System;
 using PhoenixLib.RiptideNetworking;
-using PhoenixLib.UI;
 using PhoenixLib.Utils;
 
 using MyBlocks.Networking;
@@ -10,7 +8,6 @@ using MyBlocks.WorldGeneration;
 using MyBlocks.WorldGeneration.Generation;
 using UnityEngine;
 using Server = PhoenixLib.RiptideNetworking.Server;
-using PhoenixLib.ModLoader;
 
 namespace MyBlocks
 {

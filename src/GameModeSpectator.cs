@@ -1,9 +1,7 @@
 using MyBlocks.Networking;
 using PhoenixLib.Utils;
-using PhoenixLib.UI;
 using PhoenixLib.Visuals;
 using UnityEngine;
-using PhoenixLib.ModLoader;
 
 namespace MyBlocks
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using PhoenixLib.Localization;
-using PhoenixLib.Serialization;
 
 namespace MyBlocks
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using PhoenixLib.Localization;
-using PhoenixLib.Serialization;
 using UnityEngine;
 
 namespace MyBlocks

@@ -3,10 +3,8 @@ using MyBlocks;
 using MyBlocks.Blocks;
 using MyBlocks.Chat;
 using MyBlocks.Networking;
-using PhoenixLib.Commands;
 using PhoenixLib.Utils;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace MyBlocks.Blocks
 {

@@ -3,7 +3,6 @@ using MyBlocks;
 using MyBlocks.Blocks;
 using MyBlocks.Networking;
 using MyBlocks.VoxelPhysics;
-using PhoenixLib.Commands;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -5,7 +5,6 @@ using MyBlocks.UI;
 using PhoenixLib.Utils;
 using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace MyBlocks.Chat.UI

@@ -1,0 +1,10 @@
+namespace MyBlocks.Blocks
+{
+    /// <summary>
+    /// A block that can face left or right.
+    /// </summary>
+    public interface IRotateHorizontal
+    {
+        HorizontalRotationHandler HorizontalRotationHandler { get; }
+    }
+}

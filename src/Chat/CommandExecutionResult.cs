@@ -1,0 +1,8 @@
+namespace MyBlocks.Chat
+{
+    public enum CommandExecutionResult
+    {
+        Success,
+        UnknownCommand
+    }
+}
