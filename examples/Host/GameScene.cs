@@ -1,10 +1,109 @@
-// The game's scene, built as Unity would load it (filled in with the start).
+// The game's scene as Unity would load it: its objects, their serialized fields and the prefabs
+// they refer to (blank placeholders where the art would be).
+using System;
+using MyBlocks;
+using MyBlocks.Chat;
+using MyBlocks.Chat.UI;
+using MyBlocks.UI;
+using MyBlocks.WebAPI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
 namespace Host
 {
     public static class GameScene
     {
         public static void Build(string webAddress, string username, string requestedGameModeId)
         {
+            new GameObject("Main Camera", typeof(Camera)).transform.position = new Vector3(100, 30, -10);
+            Create<WebAPIManager>("Web API Manager", null, web => web.SetBaseAddress(webAddress));
+            BuildWorldManager();
+            Create<BackgroundManager>("Background Manager");
+            BuildSpeechBubbles();
+            BuildChat();
+            Create<GameManager>("Game Manager", null, game => game.SetLogin(username, requestedGameModeId));
+            Create<Game>("Game");
+        }
+
+        public static WorldManager BuildWorldManager()
+        {
+            var damageRenderer = Asset<BlockDamageRenderer>("Block Damage Renderer");
+            damageRenderer.SetField("_spriteRenderer", damageRenderer.gameObject.AddComponent<SpriteRenderer>());
+            var worldHandler = Asset<WorldHandler>("World Handler")
+                .SetField("_worldRendererPrefab", Asset<WorldRenderer>("World Renderer")
+                    .SetField("_chunkRendererClusterPrefab", Asset<ChunkRendererCluster>("Chunk Renderer Cluster")))
+                .SetField("_worldBlockDamageRendererPrefab", Asset<WorldBlockDamageRenderer>("World Block Damage Renderer")
+                    .SetField("_damageRendererPrefab", damageRenderer)
+                    .SetField("_damageTextureIds", new[] { "damage_0", "damage_1", "damage_2", "damage_3" }));
+            return Create<WorldManager>("World Manager", null, manager => manager.SetField("_worldHandlerPrefab", worldHandler));
+        }
+
+        public static SpeechBubbleManager BuildSpeechBubbles()
+        {
+            var bubble = Asset<UIWorldAnchor>("Speech Bubble").gameObject.AddComponent<SpeechBubble>();
+            bubble.SetField("_text", Child<TextMeshProUGUI>(bubble.transform, "Text"));
+            return Create<SpeechBubbleManager>("Speech Bubble Manager", null, manager => manager.SetField("_speechBubblePrefab", bubble));
+        }
+
+        /// <summary>
+        /// The chat panel: its input (hidden until opened), drag area and a log per channel.
+        /// </summary>
+        public static ChatUI BuildChat()
+        {
+            var row = Asset<ChatMessageUI>("Chat Message");
+            row.SetField("_imageBackground", row.gameObject.AddComponent<Image>())
+                .SetField("_imagePlayerIcon", Child<Image>(row.transform, "Player Icon"))
+                .SetField("_textMessage", Child<TextMeshProUGUI>(row.transform, "Text"))
+                .SetField("_backgroundDark", BlankSprite("Dark"))
+                .SetField("_backgroundLight", BlankSprite("Light"));
+
+            return Create<ChatUI>("Chat", null, chat =>
+            {
+                var input = Child<TMP_InputField>(chat.transform, "Chat Input");
+                input.gameObject.SetActive(false);
+                chat.SetField("_inputGameObject", input.gameObject)
+                    .SetField("_inputChat", input)
+                    .SetField("_dragArea", Child<DragArea>(chat.transform, "Drag Area"));
+
+                foreach (Channel channel in Enum.GetValues<Channel>())
+                {
+                    var log = Child<ChatLog>(chat.transform, channel + " Log");
+                    log.SetField("_chatMessagePrefab", row).SetField("_content", Child<RectTransform>(log.transform, "Content"));
+                    Child<ChatChannelUI>(chat.transform, channel + " Channel").SetField("_channel", channel).SetField("_chatLog", log);
+                }
+            });
+        }
+
+        /// <summary>
+        /// A scene object whose fields setup sets before it wakes, as a scene asset holds them.
+        /// </summary>
+        private static T Create<T>(string name, Transform parent = null, Action<T> setup = null) where T : Component
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            gameObject.transform.SetParent(parent, false);
+            T component = gameObject.AddComponent<T>();
+            setup?.Invoke(component);
+            gameObject.SetActive(true);
+            return component;
+        }
+
+        private static T Asset<T>(string name) where T : Component
+        {
+            return GameObject.CreateAsset(name, typeof(T)).GetComponent<T>();
+        }
+
+        private static T Child<T>(Transform parent, string name) where T : Component
+        {
+            var child = new GameObject(name, typeof(RectTransform));
+            child.transform.SetParent(parent, false);
+            return typeof(T) == typeof(RectTransform) ? child.GetComponent<T>() : child.AddComponent<T>();
+        }
+
+        private static Sprite BlankSprite(string name)
+        {
+            return Sprite.Create(new Texture2D(1, 1) { name = name }, new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f), 1, 0, SpriteMeshType.FullRect);
         }
     }
 }

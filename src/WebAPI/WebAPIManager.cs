@@ -8,6 +8,7 @@ namespace MyBlocks.WebAPI
 {
     public class WebAPIManager : SingletonBehaviour<WebAPIManager>
     {
+        public void SetBaseAddress(string baseAddress) => throw new NotImplementedException();
         public Task SignIn(string username, Action<string> onComplete, Action<HttpStatusCode, string> onFailed) => throw new NotImplementedException();
         public Task ServerVerifyToken(string token, Action<VerificationData> onComplete, Action<HttpStatusCode, string> onFailed) => throw new NotImplementedException();
         public Task ServerSaveWorldData(string worldId, string worldDataJson, Action onComplete, Action<HttpStatusCode, string> onFailed) => throw new NotImplementedException();
