@@ -47,7 +47,7 @@ namespace MyBlocks
         }
         private void Start()
         {
-            _ = Server.IsRunning;
+            if (Server.IsRunning) LoadTestWorld();
         }
 
         /// <summary>

@@ -218,6 +218,7 @@ namespace MyBlocks
             _isRendering = isRendering;
 
             if (_worldRenderer != null) _worldRenderer.SetRendering(_isRendering);
+            if (_worldBlockDamageRenderer != null) _worldBlockDamageRenderer.SetRendering(_isRendering);
         }
 
         /// <summary>
