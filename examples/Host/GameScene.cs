@@ -5,6 +5,8 @@ using MyBlocks;
 using MyBlocks.Chat;
 using MyBlocks.Chat.UI;
 using MyBlocks.UI;
+using MyBlocks.VoxelPhysics;
+using PhoenixLib.Visuals;
 using MyBlocks.WebAPI;
 using TMPro;
 using UnityEngine;
@@ -22,7 +24,11 @@ namespace Host
             Create<BackgroundManager>("Background Manager");
             BuildSpeechBubbles();
             BuildChat();
-            Create<GameManager>("Game Manager", null, game => game.SetLogin(username, requestedGameModeId));
+            Create<GameManager>("Game Manager", null, game =>
+            {
+                game.SetLogin(username, requestedGameModeId);
+                game.SetField("_playerPrefab", BuildPlayerPrefab());
+            });
             Create<Game>("Game");
         }
 
@@ -37,6 +43,15 @@ namespace Host
                     .SetField("_damageRendererPrefab", damageRenderer)
                     .SetField("_damageTextureIds", new[] { "damage_0", "damage_1", "damage_2", "damage_3" }));
             return Create<WorldManager>("World Manager", null, manager => manager.SetField("_worldHandlerPrefab", worldHandler));
+        }
+
+        /// <summary>
+        /// The player as clients see it.
+        /// </summary>
+        public static Player BuildPlayerPrefab()
+        {
+            var player = GameObject.CreateAsset("Player", typeof(Player), typeof(SharedPlayer), typeof(PlayerController), typeof(VoxelRigidbody), typeof(TransparencyController));
+            return player.GetComponent<Player>().SetField("_sharedPlayer", player.GetComponent<SharedPlayer>());
         }
 
         public static SpeechBubbleManager BuildSpeechBubbles()

@@ -53,7 +53,17 @@ namespace Host
             while (!Application.IsQuitting && !(lines.IsCompleted && clock.Elapsed.TotalSeconds >= waitUntil))
             {
                 if (clock.Elapsed.TotalSeconds >= waitUntil && lines.TryTake(out string line))
-                    waitUntil = HandleLine(line, (float)clock.Elapsed.TotalSeconds);
+                {
+                    try
+                    {
+                        waitUntil = HandleLine(line, (float)clock.Elapsed.TotalSeconds);
+                    }
+                    catch (Exception exception)
+                    {
+                        // As in Unity, an exception in an input handler is logged and the game goes on.
+                        UnityEngine.Debug.LogError(exception);
+                    }
+                }
 
                 float now = (float)clock.Elapsed.TotalSeconds;
                 Engine.RunFrame(now - lastFrame);

@@ -124,7 +124,10 @@ namespace PhoenixLib.RiptideNetworking
 
         internal static void Invoke(Type side, ushort messageId, params object[] args)
         {
+            // Only assemblies that reference this library can declare handlers.
+            string library = typeof(Handlers).Assembly.GetName().Name;
             _handlers ??= AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == library))
                 .SelectMany(LoadableTypes)
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .Where(m => m.IsDefined(typeof(MessageHandlerAttribute)))
