@@ -49,7 +49,7 @@ namespace MyBlocks.Tests
         /// <summary>
         /// Another player, signed in through the web service, logged in on its own connection.
         /// </summary>
-        public static Connection Join(string username, string requestedGameModeId = "")
+        public static Connection Join(string username, string requestedGameModeId = "", string worldId = "test")
         {
             string token = null;
             _ = WebAPIManager.Instance.SignIn(username, t => token = t, (status, error) => throw new InvalidOperationException(error));
@@ -59,7 +59,7 @@ namespace MyBlocks.Tests
             Message login = Message.Create(MessageSendMode.Reliable, ClientToServerId.Login);
             login.AddString(token);
             login.AddString(requestedGameModeId);
-            login.AddString("test");
+            login.AddString(worldId);
             connection.Send(login);
             RunUntil(() => ServerClient.GetClient(connection.Id)?.ActiveWorldHandler != null);
             Engine.RunFrame(FrameTime);

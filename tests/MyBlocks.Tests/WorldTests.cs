@@ -77,6 +77,157 @@ namespace MyBlocks.Tests
         }
 
         [Fact]
+        public void PunchesDamageBlocksAndPanelsUntilTheyBreakAtTheirHardnessAndDamageLeftAloneHeals()
+        {
+            var world = new World("damage", new Vector2Int(32, 32));
+            var position = new Vector2Int(1, 1);
+            world.SetBlock(position, BaseMod.BlockStone);
+            world.SetPanel(position, BaseMod.PanelDirt);
+            world.SetBlock(new Vector2Int(2, 1), BaseMod.BlockStone);
+            WorldDamageHandler damage = _worldManager.CreateWorldHandler(world).DamageHandler;
+            new Server().Start();
+
+            for (int punch = 1; punch < BaseMod.BlockStone.Hardness; punch++)
+                Assert.Equal(punch, damage.PlayerPunchBlock(1, position).Damage);
+            Assert.Same(BaseMod.BlockStone, world.GetBlockDefinition(position));
+            damage.PlayerPunchBlock(1, position);
+            Assert.Same(BaseMod.BlockAir, world.GetBlockDefinition(position));
+            Assert.Null(damage.PlayerPunchBlock(1, position));
+
+            damage.PlayerPunchPanel(1, position);
+            damage.PlayerPunchPanel(1, position);
+            Assert.Same(BaseMod.PanelNone, world.GetPanel(position));
+            Assert.Null(damage.PlayerPunchPanel(1, position));
+
+            damage.PlayerPunchBlock(1, new Vector2Int(2, 1));
+            Engine.RunFrame(WorldDamageHandler.HealDelay - 1);
+            Assert.Single(damage.DamagedBlocks);
+            Engine.RunFrame(1);
+            Assert.Empty(damage.DamagedBlocks);
+        }
+
+        [Fact]
+        public void TheOverlayShowsAPooledRendererPerDamagedBlockAndPanelAndRedrawsWhenRenderingReturns()
+        {
+            var world = new World("overlay", new Vector2Int(32, 32));
+            world.SetBlock(new Vector2Int(1, 1), BaseMod.BlockStone);
+            world.SetPanel(new Vector2Int(1, 1), BaseMod.PanelDirt);
+            world.SetBlock(new Vector2Int(5, 2), BaseMod.BlockStone);
+            WorldHandler handler = _worldManager.CreateWorldHandler(world);
+            new Server().Start();
+
+            handler.DamageHandler.PlayerPunchBlock(1, new Vector2Int(1, 1));
+            handler.DamageHandler.PlayerPunchBlock(1, new Vector2Int(1, 1));
+            handler.DamageHandler.PlayerPunchPanel(1, new Vector2Int(1, 1));
+            BlockDamageRenderer[] renderers = handler.GetComponentsInChildren<BlockDamageRenderer>();
+            Assert.Equal(2, renderers.Length);
+            Assert.Equal(new[] { "damage_1", "damage_1" }, renderers.Select(r => r.GetComponent<SpriteRenderer>().sprite.name));
+
+            Engine.RunFrame(WorldDamageHandler.HealDelay);
+            Assert.Empty(handler.GetComponentsInChildren<BlockDamageRenderer>());
+            handler.DamageHandler.PlayerPunchBlock(1, new Vector2Int(5, 2));
+            BlockDamageRenderer reused = handler.GetComponentsInChildren<BlockDamageRenderer>().Single();
+            Assert.Contains(reused, renderers);
+            Assert.Equal(new Vector3(5, 2, 0).ToString(), reused.transform.localPosition.ToString());
+
+            handler.SetRendering(false);
+            Assert.Empty(handler.GetComponentsInChildren<BlockDamageRenderer>());
+            handler.SetRendering(true);
+            Assert.Equal(new Vector3(5, 2, 0).ToString(), handler.GetComponentsInChildren<BlockDamageRenderer>().Single().transform.localPosition.ToString());
+        }
+
+        [Fact]
+        public void AHandlerTicks20ASecondPausesOnTStepsOnGDropsABacklogAndUnloadsWithoutPlayers()
+        {
+            TestGame.Start("tick");
+            World world = WorldManager.Instance.GetWorldHandler("test").World;
+            var counter = new BlockDefinition(new Identifier("test:counter"));
+            counter.SetFunctionalBlockType(typeof(TickCounter));
+            world.SetBlock(world.SpawnPoint, counter);
+            TickCounter.Ticks = 0;
+
+            for (int frame = 0; frame < 100; frame++)
+                Engine.RunFrame(0.01f);
+            Assert.InRange(TickCounter.Ticks, 19, 21);
+
+            Input.PressKey(KeyCode.T);
+            int ticks = TickCounter.Ticks;
+            TestGame.Run(1);
+            Input.PressKey(KeyCode.G);
+            TestGame.Run(1);
+            Assert.Equal(ticks + 1, TickCounter.Ticks);
+
+            Input.PressKey(KeyCode.T);
+            Engine.RunFrame(0.01f);
+            Assert.Contains("Skipping 120 ticks", TestGame.Log(() => Engine.RunFrame(6.05f)));
+
+            WorldHandler empty = WorldManager.Instance.CreateWorldHandler(new World("empty", new Vector2Int(32, 32)));
+            TestGame.RunUntil(() => TestGame.WebApi.GetWorldData("empty") != null);
+            empty.World.SetBlock(new Vector2Int(0, 0), BaseMod.BlockStone);
+            TestGame.Run(WorldHandler.NoClientsUnloadDelay - Time.time - 1);
+            Assert.Same(empty, WorldManager.Instance.GetWorldHandler("empty"));
+            TestGame.Run(2);
+            Assert.Null(WorldManager.Instance.GetWorldHandler("empty"));
+            Assert.True(empty == null);
+            TestGame.RunUntil(() => World.DeserializeWorldFromJson(TestGame.WebApi.GetWorldData("empty")).GetBlockDefinition(new Vector2Int(0, 0)) == BaseMod.BlockStone);
+        }
+
+        [Fact]
+        public void TheTestWorldIsLoadedFromItsFileOrElseGeneratedAsPlains()
+        {
+            TestGame.Start("gen");
+            World generated = WorldManager.Instance.GetWorldHandler("test").World;
+            Assert.Equal((new Vector2Int(200, 100), new Vector2Int(7, 4)), (generated.Size, generated.ChunkSize));
+            Assert.Same(BaseMod.BlockAir, generated.GetBlockDefinition(generated.SpawnPoint));
+            Assert.Same(BaseMod.BlockGrass, generated.GetBlockDefinition(generated.SpawnPoint + new Vector2Int(0, -1)));
+            Assert.Same(BaseMod.BlockStone, generated.GetBlockDefinition(new Vector2Int(0, 0)));
+
+            string dataPath = Application.dataPath;
+            Application.dataPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(Application.dataPath, WorldManager.WorldsFolder));
+                File.WriteAllText(Path.Combine(Application.dataPath, WorldManager.WorldsFolder, "test.json"), World.SerializeWorldToJson(new World("test", new Vector2Int(64, 32))));
+                TestGame.Start("load");
+                Assert.Equal(new Vector2Int(64, 32), WorldManager.Instance.GetWorldHandler("test").World.Size);
+            }
+            finally
+            {
+                Application.dataPath = dataPath;
+            }
+        }
+
+        [Fact]
+        public void TheBackgroundFollowsTheActiveWorldFallsBackToTheFirstHidesOnSceneChangeAndSitsBeforeTheCamera()
+        {
+            TestGame.Start("bea");
+            BackgroundManager backgrounds = BackgroundManager.Instance;
+            Assert.Same(backgrounds.Backgrounds[0], backgrounds.ActiveBackgroundData);
+            Assert.Equal((Camera.main.transform.position + new Vector3(0, 0, 30)).ToString(), backgrounds.ActiveBackground.transform.position.ToString());
+
+            World.ActiveWorld.SetBackground(backgrounds.Backgrounds[1].Id);
+            Assert.Same(backgrounds.Backgrounds[1], backgrounds.ActiveBackgroundData);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene(99);
+            Assert.False(backgrounds.ActiveBackground.activeSelf);
+        }
+
+        private class TickCounter : FunctionalBlock, VoxelPhysics.ITrigger
+        {
+            public static int Ticks;
+
+            public TickCounter(BlockDefinition blockDefinition, Chunk chunk, Vector2Int blockPosition, BlockState state) : base(blockDefinition, chunk, blockPosition, state)
+            {
+            }
+
+            public void OnTriggerEnter(VoxelPhysics.VoxelCollider collider) => Ticks++;
+            public void OnTriggerStay(VoxelPhysics.VoxelCollider collider) => Ticks++;
+            public void OnTriggerExit(VoxelPhysics.VoxelCollider collider)
+            {
+            }
+        }
+
+        [Fact]
         public void ABlockOutlineIsTheTwelveEdgesOfItsUnitBox()
         {
             var console = new StringWriter();
