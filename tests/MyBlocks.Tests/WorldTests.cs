@@ -114,6 +114,7 @@ namespace MyBlocks.Tests
             world.SetPanel(new Vector2Int(1, 1), BaseMod.PanelDirt);
             world.SetBlock(new Vector2Int(5, 2), BaseMod.BlockStone);
             WorldHandler handler = _worldManager.CreateWorldHandler(world);
+            handler.SetRendering(true);
             new Server().Start();
 
             handler.DamageHandler.PlayerPunchBlock(1, new Vector2Int(1, 1));
@@ -121,7 +122,8 @@ namespace MyBlocks.Tests
             handler.DamageHandler.PlayerPunchPanel(1, new Vector2Int(1, 1));
             BlockDamageRenderer[] renderers = handler.GetComponentsInChildren<BlockDamageRenderer>();
             Assert.Equal(2, renderers.Length);
-            Assert.Equal(new[] { "damage_1", "damage_1" }, renderers.Select(r => r.GetComponent<SpriteRenderer>().sprite.name));
+            Sprite secondStage = TextureManager.Instance.GetSprite(TextureManager.TextureType.Transparent, "damage_1");
+            Assert.All(renderers, r => Assert.Same(secondStage, r.GetComponent<SpriteRenderer>().sprite));
 
             Engine.RunFrame(WorldDamageHandler.HealDelay);
             Assert.Empty(handler.GetComponentsInChildren<BlockDamageRenderer>());
