@@ -26,7 +26,7 @@ namespace Host
             string name = Option(args, "--name", "player");
             string gameMode = Option(args, "--gamemode", "");
 
-            TextMeshProUGUI.TextChanged += text => Console.WriteLine($"[screen] {text.name}: {text.text}");
+            TextMeshProUGUI.TextChanged += text => Console.WriteLine($"[screen] {PathOf(text.transform)}: {text.text}");
 
             if (args.Contains("demo"))
             {
@@ -123,6 +123,11 @@ namespace Host
             if (found == null)
                 Console.WriteLine($"No {typeof(T).Name} named '{name}'.");
             return found;
+        }
+
+        private static string PathOf(Transform transform)
+        {
+            return transform.parent == null ? transform.name : PathOf(transform.parent) + "/" + transform.name;
         }
 
         private static string Option(string[] args, string option, string fallback)
