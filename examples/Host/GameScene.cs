@@ -4,6 +4,7 @@ using System;
 using MyBlocks;
 using MyBlocks.Chat;
 using MyBlocks.Chat.UI;
+using MyBlocks.PlayerAsset;
 using MyBlocks.UI;
 using MyBlocks.VoxelPhysics;
 using PhoenixLib.Visuals;
@@ -11,6 +12,7 @@ using MyBlocks.WebAPI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using static Host.SceneBuilder;
 
 namespace Host
 {
@@ -19,12 +21,12 @@ namespace Host
         public static void Build(string webAddress, string username, string requestedGameModeId)
         {
             new GameObject("Main Camera", typeof(Camera)).transform.position = new Vector3(100, 30, -10);
-            Create<WebAPIManager>("Web API Manager", null, web => web.SetBaseAddress(webAddress));
+            Create<WebAPIManager>("Web API Manager", web => web.SetBaseAddress(webAddress));
             BuildWorldManager();
             Create<BackgroundManager>("Background Manager");
             BuildSpeechBubbles();
             BuildChat();
-            Create<GameManager>("Game Manager", null, game =>
+            Create<GameManager>("Game Manager", game =>
             {
                 game.SetLogin(username, requestedGameModeId);
                 game.SetField("_playerPrefab", BuildPlayerPrefab());
@@ -42,7 +44,7 @@ namespace Host
                 .SetField("_worldBlockDamageRendererPrefab", Asset<WorldBlockDamageRenderer>("World Block Damage Renderer")
                     .SetField("_damageRendererPrefab", damageRenderer)
                     .SetField("_damageTextureIds", new[] { "damage_0", "damage_1", "damage_2", "damage_3" }));
-            return Create<WorldManager>("World Manager", null, manager => manager.SetField("_worldHandlerPrefab", worldHandler));
+            return Create<WorldManager>("World Manager", manager => manager.SetField("_worldHandlerPrefab", worldHandler));
         }
 
         /// <summary>
@@ -51,14 +53,18 @@ namespace Host
         public static Player BuildPlayerPrefab()
         {
             var player = GameObject.CreateAsset("Player", typeof(Player), typeof(SharedPlayer), typeof(PlayerController), typeof(VoxelRigidbody), typeof(TransparencyController));
-            return player.GetComponent<Player>().SetField("_sharedPlayer", player.GetComponent<SharedPlayer>());
+            var sharedPlayer = player.GetComponent<SharedPlayer>();
+            PlayerAnimator model = BuildPlayerModel(Child<Transform>(player.transform, "Model").gameObject, sharedPlayer);
+            model.SetField("_playerController", player.GetComponent<PlayerController>()).SetField("_rigidbody", player.GetComponent<VoxelRigidbody>());
+            sharedPlayer.SetField("_playerAnimator", model);
+            return player.GetComponent<Player>().SetField("_sharedPlayer", sharedPlayer).SetField("_animator", model.GetComponent<Animator>());
         }
 
         public static SpeechBubbleManager BuildSpeechBubbles()
         {
             var bubble = Asset<UIWorldAnchor>("Speech Bubble").gameObject.AddComponent<SpeechBubble>();
             bubble.SetField("_text", Child<TextMeshProUGUI>(bubble.transform, "Text"));
-            return Create<SpeechBubbleManager>("Speech Bubble Manager", null, manager => manager.SetField("_speechBubblePrefab", bubble));
+            return Create<SpeechBubbleManager>("Speech Bubble Manager", manager => manager.SetField("_speechBubblePrefab", bubble));
         }
 
         /// <summary>
@@ -73,7 +79,7 @@ namespace Host
                 .SetField("_backgroundDark", BlankSprite("Dark"))
                 .SetField("_backgroundLight", BlankSprite("Light"));
 
-            return Create<ChatUI>("Chat", null, chat =>
+            return Create<ChatUI>("Chat", chat =>
             {
                 var input = Child<TMP_InputField>(chat.transform, "Chat Input");
                 input.gameObject.SetActive(false);
@@ -88,32 +94,6 @@ namespace Host
                     Child<ChatChannelUI>(chat.transform, channel + " Channel").SetField("_channel", channel).SetField("_chatLog", log);
                 }
             });
-        }
-
-        /// <summary>
-        /// A scene object whose fields setup sets before it wakes, as a scene asset holds them.
-        /// </summary>
-        private static T Create<T>(string name, Transform parent = null, Action<T> setup = null) where T : Component
-        {
-            var gameObject = new GameObject(name);
-            gameObject.SetActive(false);
-            gameObject.transform.SetParent(parent, false);
-            T component = gameObject.AddComponent<T>();
-            setup?.Invoke(component);
-            gameObject.SetActive(true);
-            return component;
-        }
-
-        private static T Asset<T>(string name) where T : Component
-        {
-            return GameObject.CreateAsset(name, typeof(T)).GetComponent<T>();
-        }
-
-        private static T Child<T>(Transform parent, string name) where T : Component
-        {
-            var child = new GameObject(name, typeof(RectTransform));
-            child.transform.SetParent(parent, false);
-            return typeof(T) == typeof(RectTransform) ? child.GetComponent<T>() : child.AddComponent<T>();
         }
 
         private static Sprite BlankSprite(string name)

@@ -52,7 +52,14 @@ namespace UnityEngine
         private readonly Dictionary<string, int> _integers = new Dictionary<string, int>();
         private readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
         private readonly Dictionary<int, float> _layerWeights = new Dictionary<int, float> { [0] = 1f };
-        private readonly Dictionary<string, (int Layer, StateMachineBehaviour[] Behaviours)> _states = new Dictionary<string, (int, StateMachineBehaviour[])>();
+        /// <summary>
+        /// The controller's states, shared with every copy of this Animator as the controller asset is.
+        /// </summary>
+        [SerializeField] private Dictionary<string, (int Layer, StateMachineBehaviour[] Behaviours)> _states = new Dictionary<string, (int, StateMachineBehaviour[])>();
+        /// <summary>
+        /// This Animator's own copies of the states' behaviours, made on first use as in Unity.
+        /// </summary>
+        private readonly Dictionary<StateMachineBehaviour, StateMachineBehaviour> _behaviours = new Dictionary<StateMachineBehaviour, StateMachineBehaviour>();
         private readonly Dictionary<int, (string Name, float EnterTime)> _currentStates = new Dictionary<int, (string, float)>();
         private readonly Dictionary<HumanBodyBones, Transform> _bones = new Dictionary<HumanBodyBones, Transform>();
 
@@ -122,7 +129,11 @@ namespace UnityEngine
         {
             AnimatorStateInfo info = GetCurrentAnimatorStateInfo(layer);
             foreach (StateMachineBehaviour behaviour in _states[_currentStates[layer].Name].Behaviours)
-                call(behaviour, info);
+            {
+                if (!_behaviours.TryGetValue(behaviour, out StateMachineBehaviour own))
+                    _behaviours[behaviour] = own = Instantiate(behaviour);
+                call(own, info);
+            }
         }
     }
 }

@@ -18,11 +18,15 @@ namespace UnityEngine
     public class Renderer : Component
     {
         [SerializeField] private Material[] _materials = new Material[0];
+        private Material[] _instances;
 
+        /// <summary>
+        /// This renderer's own copies of its materials, made on first use as in Unity.
+        /// </summary>
         public Material[] materials
         {
-            get => _materials;
-            set => _materials = value;
+            get => _instances ??= _materials.Select(material => new Material(material)).ToArray();
+            set => (_materials, _instances) = (value, null);
         }
     }
 

@@ -27,10 +27,13 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(_context);
             Time.Advance(deltaTime);
 
-            foreach (MonoBehaviour behaviour in ActiveBehaviours().Where(b => !b.IsStarted))
+            foreach (MonoBehaviour behaviour in ActiveBehaviours())
             {
-                behaviour.IsStarted = true;
-                behaviour.Call("Start");
+                if (!behaviour.IsStarted && behaviour.IsEnabled)
+                {
+                    behaviour.IsStarted = true;
+                    behaviour.Call("Start");
+                }
             }
 
             for (_fixedTimeLeft += deltaTime; _fixedTimeLeft >= Time.fixedDeltaTime; _fixedTimeLeft -= Time.fixedDeltaTime)
@@ -71,7 +74,7 @@ namespace UnityEngine
             _pendingDestroys.Clear();
             Coroutines.Clear();
             Time.Advance(-Time.time);
-            Input.EndFrame();
+            Input.Reset();
         }
 
         internal static void QueueDestroy(Object obj) => _pendingDestroys.Add(obj);
@@ -195,5 +198,11 @@ namespace UnityEngine
         public static void SetAxis(string axisName, float value) => _axes[axisName] = value;
 
         internal static void EndFrame() => _keysDown.Clear();
+
+        internal static void Reset()
+        {
+            _keysDown.Clear();
+            _axes.Clear();
+        }
     }
 }

@@ -46,7 +46,11 @@ namespace UnityEngine
         {
             GameObject source = original is Component component ? component.gameObject : original as GameObject;
             if (source == null)
-                throw new ArgumentException("Instantiate takes a GameObject or a Component.");
+            {
+                var clone = (T)original.MemberwiseClone();
+                clone.name = original.name + "(Clone)";
+                return clone;
+            }
 
             var copies = new Dictionary<Object, Object>();
             GameObject copy = CopyHierarchy(source, copies);

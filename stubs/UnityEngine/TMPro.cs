@@ -81,7 +81,7 @@ namespace TMPro
         public void ClearOptions()
         {
             options.Clear();
-            value = 0;
+            _value = 0;
         }
 
         public void AddOptions(List<OptionData> options) => this.options.AddRange(options);

@@ -205,6 +205,19 @@ namespace UnityEngine
         private readonly Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
         private readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
 
+        public Material()
+        {
+        }
+
+        public Material(Material source)
+        {
+            name = source.name;
+            color = source.color;
+            _textureSlots = source._textureSlots;
+            _textures = new Dictionary<string, Texture>(source._textures);
+            _floats = new Dictionary<string, float>(source._floats);
+        }
+
         public Color color { get; set; } = Color.white;
 
         public bool HasTexture(string name) => _textureSlots.Contains(name);

@@ -160,7 +160,7 @@ namespace MyBlocks.Tests
             Assert.Contains(LocalizationManager.Instance.Localize("emote.dab.execute.self"), lines[0]);
             Assert.Contains("bob", lines[1]);
             Assert.Equal((int)PlayerAnimator.PlayerAnimation.Dab, Player.GetLocalPlayer().GetComponentsInChildren<Animator>().Single().GetInteger("action"));
-            Assert.True(Player.Players[bob.Id].GetComponentsInChildren<Animator>().Single().GetCurrentAnimatorStateInfo(0).IsName("Facepalm"));
+            Assert.True(Player.Players[bob.Id].GetComponentsInChildren<Animator>().Single().GetCurrentAnimatorStateInfo(3).IsName("Facepalm"));
 
             Message unknownEmote = Message.Create(MessageSendMode.Reliable, ServerToClientId.Emote);
             unknownEmote.AddString("bob");
@@ -171,7 +171,7 @@ namespace MyBlocks.Tests
             lines = Lines(Channel.World);
             Assert.Contains("emote.wave.execute.other", lines[2]);
             Assert.Contains("/nope", lines[3]);
-            Assert.True(Player.Players[bob.Id].GetComponentsInChildren<Animator>().Single().GetCurrentAnimatorStateInfo(0).IsName("Facepalm"));
+            Assert.True(Player.Players[bob.Id].GetComponentsInChildren<Animator>().Single().GetCurrentAnimatorStateInfo(3).IsName("Facepalm"));
         }
     }
 }

@@ -27,7 +27,11 @@ namespace MyBlocks.Tests
 
         private static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
 
-        private static void Click(string name) => Find<Button>(name).onClick.Invoke();
+        private static void Click(string name)
+        {
+            Find<Button>(name).onClick.Invoke();
+            Engine.RunFrame(0.02f);
+        }
 
         private static void Toggle(string name)
         {
