@@ -38,6 +38,7 @@ namespace Host
                 SceneManager.RegisterScene(0, () => GameScene.Build(web, name, gameMode));
             }
             SceneManager.LoadScene(0);
+            GameObject.ActiveChanged += shown => Console.WriteLine($"[screen] {PathOf(shown.transform)}: {(shown.activeSelf ? "shown" : "hidden")}");
 
             var lines = new BlockingCollection<string>();
             new Thread(() =>

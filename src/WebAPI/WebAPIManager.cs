@@ -68,7 +68,7 @@ namespace MyBlocks.WebAPI
         /// <summary>
         /// Stores the world's JSON in the web service.
         /// </summary>
-        public async Task ServerSaveWorldData(string worldId, string worldDataJson, Action onComplete, Action<HttpStatusCode, string> onFailed)
+        public async void ServerSaveWorldData(string worldId, string worldDataJson, Action onComplete, Action<HttpStatusCode, string> onFailed)
         {
             await Send<object>(HttpMethod.Put, $"worlds/{Uri.EscapeDataString(worldId)}/data", worldDataJson, _ => onComplete(), onFailed);
         }
@@ -76,7 +76,7 @@ namespace MyBlocks.WebAPI
         /// <summary>
         /// Stores the world's owner in the web service.
         /// </summary>
-        public async Task ServerSetWorldOwner(string worldId, string owner, Action onComplete, Action<HttpStatusCode, string> onFailed)
+        public async void ServerSetWorldOwner(string worldId, string owner, Action onComplete, Action<HttpStatusCode, string> onFailed)
         {
             await Send<object>(HttpMethod.Put, $"worlds/{Uri.EscapeDataString(worldId)}/owner",
                 JsonConvert.SerializeObject(new { owner }), _ => onComplete(), onFailed);
@@ -85,7 +85,7 @@ namespace MyBlocks.WebAPI
         /// <summary>
         /// Stores a private message from playerId to receiverId; the web service stamps its time.
         /// </summary>
-        public async Task ServerSendPrivateMessage(string playerId, string receiverId, string message, Action onComplete, Action<HttpStatusCode, string> onFailed)
+        public async void ServerSendPrivateMessage(string playerId, string receiverId, string message, Action onComplete, Action<HttpStatusCode, string> onFailed)
         {
             await Send<object>(HttpMethod.Post, "messages",
                 JsonConvert.SerializeObject(new { sender = playerId, recipient = receiverId, message }), _ => onComplete(), onFailed);

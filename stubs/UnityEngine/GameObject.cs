@@ -36,6 +36,11 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Stand-in only: raised when an object is shown or hidden with SetActive.
+        /// </summary>
+        public static event Action<GameObject> ActiveChanged = _ => { };
+
         public Transform transform => (Transform)_components[0];
         public bool activeSelf => ActiveSelf;
         public bool activeInHierarchy => ActiveSelf && !IsDestroyed
@@ -99,13 +104,16 @@ namespace UnityEngine
             {
                 ActiveSelf = true;
                 ActivateHierarchy();
-                return;
+            }
+            else
+            {
+                List<MonoBehaviour> enabled = Behaviours(Hierarchy(true)).Where(b => b.IsEnabled).ToList();
+                ActiveSelf = false;
+                foreach (MonoBehaviour behaviour in enabled)
+                    behaviour.Deactivate();
             }
 
-            List<MonoBehaviour> enabled = Behaviours(Hierarchy(true)).Where(b => b.IsEnabled).ToList();
-            ActiveSelf = false;
-            foreach (MonoBehaviour behaviour in enabled)
-                behaviour.Deactivate();
+            ActiveChanged(this);
         }
 
         internal void AttachComponent(Component component)
