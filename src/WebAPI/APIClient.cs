@@ -26,12 +26,6 @@ namespace MyBlocks.WebAPI
         /// </summary>
         public Task SignIn(string username, Action onComplete, Action<HttpStatusCode, string> onFailed)
         {
-            if (WebAPIManager.Instance == null)
-            {
-                onFailed(HttpStatusCode.ServiceUnavailable, "There is no WebAPIManager.");
-                return Task.CompletedTask;
-            }
-
             return WebAPIManager.Instance.SignIn(username, token =>
             {
                 Username = username;

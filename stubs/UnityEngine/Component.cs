@@ -94,6 +94,7 @@ namespace UnityEngine
             if (method == null)
                 return;
 
+            Engine.UseFrameContext();
             try
             {
                 method.Invoke(this, method.GetParameters().Length == 0 ? null : args);
@@ -103,8 +104,6 @@ namespace UnityEngine
                 Debug.LogError($"{exception.InnerException} (in {GetType().Name}.{methodName} on '{name}')");
             }
         }
-
-        internal bool HasMethod(string methodName) => FindMethod(GetType(), methodName) != null;
 
         private static MethodInfo FindMethod(Type type, string methodName)
         {

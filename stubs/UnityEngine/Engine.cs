@@ -24,7 +24,7 @@ namespace UnityEngine
         /// </summary>
         public static void RunFrame(float deltaTime)
         {
-            SynchronizationContext.SetSynchronizationContext(_context);
+            UseFrameContext();
             Time.Advance(deltaTime);
 
             foreach (MonoBehaviour behaviour in ActiveBehaviours())
@@ -69,6 +69,7 @@ namespace UnityEngine
         /// </summary>
         public static void Reset()
         {
+            UseFrameContext();
             foreach (GameObject root in Roots.ToList())
                 DestroyNow(root);
             _pendingDestroys.Clear();
@@ -78,6 +79,11 @@ namespace UnityEngine
         }
 
         internal static void QueueDestroy(Object obj) => _pendingDestroys.Add(obj);
+
+        /// <summary>
+        /// Awaits in game code resume inside the frame loop, whichever thread runs the game.
+        /// </summary>
+        internal static void UseFrameContext() => SynchronizationContext.SetSynchronizationContext(_context);
 
         /// <summary>
         /// OnDisable then OnDestroy, and the object and its children compare equal to null.

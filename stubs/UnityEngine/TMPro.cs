@@ -37,7 +37,6 @@ namespace TMPro
 
         public UnityEvent<string> onSubmit { get; } = new UnityEvent<string>();
         public UnityEvent<string> onDeselect { get; } = new UnityEvent<string>();
-        public bool isFocused { get; private set; }
 
         public string text
         {
@@ -46,7 +45,9 @@ namespace TMPro
         }
 
         public void SetTextWithoutNotify(string input) => text = input;
-        public void Select() => isFocused = true;
+        public void Select()
+        {
+        }
     }
 
     public class TMP_Dropdown : MonoBehaviour

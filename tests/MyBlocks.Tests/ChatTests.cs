@@ -59,31 +59,38 @@ namespace MyBlocks.Tests
         public void PrivateMessagesGoThroughTheWebServiceOnceEach()
         {
             TestGame.Start("pam");
-            Connection quinn = TestGame.Join("quinn");
-            ServerPlayerPrivateChatLog pamLog = ServerClient.GetClient(Client.MyId).PrivateChatLog;
-
             ChatManager.Instance.ClientSendChatMessage("quinn hi quinn", Channel.PM);
+            TestGame.RunUntil(() => Lines(Channel.PM).Length == 1);
             ChatManager.Instance.ClientSendChatMessage("pam note to self", Channel.PM);
             TestGame.RunUntil(() => Lines(Channel.PM).Length == 2);
+
+            // A message sent before its recipient joins arrives when it joins.
+            Connection quinn = TestGame.Join("quinn");
+            float joined = Time.time;
             int quinnMessages = 0;
             TestGame.RunUntil(() => (quinnMessages += ChatMessagesTo(quinn)) == 1);
+            Assert.True(Time.time < joined + 1);
 
             Message fromQuinn = Message.Create(MessageSendMode.Reliable, ClientToServerId.ChatMessage);
             fromQuinn.Add((int)Channel.PM);
             fromQuinn.AddString("pam hey pam");
             quinn.Send(fromQuinn);
-            TestGame.RunUntil(() => ServerClient.GetClient(quinn.Id).PrivateChatLog.ChatMessages.Count == 2);
-            pamLog.CheckForNewReceivedMessages();
-            pamLog.CheckForNewReceivedMessages();
             TestGame.RunUntil(() => Lines(Channel.PM).Length == 3);
             TestGame.Run(ServerClient.PrivateMessageCheckInterval + 1);
-
             string[] lines = Lines(Channel.PM);
             Assert.Equal(3, lines.Length);
-            Assert.Contains("hi quinn", lines[0]);
-            Assert.Contains("note to self", lines[1]);
             Assert.Contains("hey pam", lines[2]);
             Assert.NotEqual(lines[0].Replace("hi quinn", ""), lines[2].Replace("hey pam", "").Replace("quinn", "pam"));
+
+            // A check made while one is still running is dropped, and the watermark keeps the next
+            // check from repeating what the first one found.
+            var log = new ServerPlayerPrivateChatLog("pam");
+            log.CheckForNewReceivedMessages();
+            log.CheckForNewReceivedMessages();
+            TestGame.RunUntil(() => log.ChatMessages.Count > 0);
+            log.CheckForNewReceivedMessages();
+            TestGame.Run(0.5f);
+            Assert.Equal(new[] { "hey pam" }, log.ChatMessages.Select(m => m.Message));
         }
 
         [Fact]
@@ -100,10 +107,13 @@ namespace MyBlocks.Tests
 
             var other = new World("other", new Vector2Int(32, 32));
             other.Log(new LocalizedString("elsewhere"));
-            WorldManager.Instance.CreateWorldHandler(other).AddClient(Client.MyId);
+            WorldHandler otherHandler = WorldManager.Instance.CreateWorldHandler(other);
+            otherHandler.AddClient(Client.MyId);
             TestGame.Run(0.1f);
             Assert.Contains("elsewhere", Lines(Channel.System)[0]);
             Assert.Equal(2, Lines(Channel.System).Length);
+            Assert.True(otherHandler.GetComponentsInChildren<ChunkRendererCluster>().Single().IsRendering);
+            Assert.All(TestWorld().GetComponentsInChildren<ChunkRendererCluster>(), c => Assert.False(c.IsRendering));
 
             static WorldHandler TestWorld() => WorldManager.Instance.GetWorldHandler("test");
         }

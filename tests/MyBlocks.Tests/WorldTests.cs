@@ -205,6 +205,7 @@ namespace MyBlocks.Tests
             TestGame.Start("bea");
             BackgroundManager backgrounds = BackgroundManager.Instance;
             Assert.Same(backgrounds.Backgrounds[0], backgrounds.ActiveBackgroundData);
+            Engine.RunFrame(TestGame.FrameTime);
             Assert.Equal((Camera.main.transform.position + new Vector3(0, 0, 30)).ToString(), backgrounds.ActiveBackground.transform.position.ToString());
 
             World.ActiveWorld.SetBackground(backgrounds.Backgrounds[1].Id);

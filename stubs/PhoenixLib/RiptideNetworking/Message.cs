@@ -7,8 +7,7 @@ namespace PhoenixLib.RiptideNetworking
 {
     public enum MessageSendMode
     {
-        Reliable,
-        Unreliable
+        Reliable
     }
 
     [AttributeUsage(AttributeTargets.Method)]
