@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using System.Net;
 using MyBlocks.Networking;
+using MyBlocks.VoxelPhysics;
 using MyBlocks.WebAPI;
 using PhoenixLib.RiptideNetworking;
 using PhoenixLib.Utils;
 using PhoenixLib.Visuals;
 using UnityEngine;
-using MyBlocks.VoxelPhysics;
 
 namespace MyBlocks
 {

@@ -141,6 +141,23 @@ namespace MyBlocks.Tests
         }
 
         [Fact]
+        public void TheLocalPlayerJumpsOnTheJumpKeyOnlyWhenGrounded()
+        {
+            TestGame.Start("jim");
+            Player player = Player.GetLocalPlayer();
+            Animator animator = player.GetComponentsInChildren<Animator>().Single();
+
+            Input.PressKey(KeyCode.Space);
+            Engine.RunFrame(TestGame.FrameTime);
+            Assert.True(animator.GetBool("jump"));
+
+            player.transform.position += new Vector3(0, 5);
+            Input.PressKey(KeyCode.Space);
+            Engine.RunFrame(TestGame.FrameTime);
+            Assert.False(animator.GetBool("jump"));
+        }
+
+        [Fact]
         public void SpikesKillAPlayerOnceWhenItEntersAndNotAgainWhileItStays()
         {
             TestGame.Start("joan");
