@@ -92,11 +92,6 @@ namespace MyBlocks
             SpawnPoint = spawnPoint;
         }
 
-        public bool IsInside(Vector2Int position)
-        {
-            return position.x >= 0 && position.y >= 0 && position.x < Size.x && position.y < Size.y;
-        }
-
         /// <summary>
         /// Null outside the world.
         /// </summary>
@@ -312,6 +307,11 @@ namespace MyBlocks
             }
 
             return world;
+        }
+
+        private bool IsInside(Vector2Int position)
+        {
+            return position.x >= 0 && position.y >= 0 && position.x < Size.x && position.y < Size.y;
         }
 
         private Chunk GetChunk(Vector2Int position) => Chunks[position.x / Chunk.Size][position.y / Chunk.Size];

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Host;
 using MyBlocks.Blocks;
 using Newtonsoft.Json;
@@ -233,27 +234,16 @@ namespace MyBlocks.Tests
         [Fact]
         public void ABlockOutlineIsTheTwelveEdgesOfItsUnitBox()
         {
-            var console = new StringWriter();
-            TextWriter previous = Console.Out;
-            Console.SetOut(console);
-            try
-            {
-                Game.DebugDrawOutlineOfBlock(new Vector2Int(3, 5), Color.red, 0);
-            }
-            finally
-            {
-                Console.SetOut(previous);
-            }
+            string log = TestGame.Log(() => Game.DebugDrawOutlineOfBlock(new Vector2Int(3, 5), Color.red, 0));
+            var drawn = Regex.Matches(log, @"DrawLine (\(.*?\)) -> (\(.*?\))").Select(m => Edge(m.Groups[1].Value, m.Groups[2].Value));
 
-            string[] lines = console.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries);
-            var edges = lines.Select(l => l.Split(' ')).Select(w => string.Join(" ", new[] { w[1] + w[2] + w[3], w[5] + w[6] + w[7] }.OrderBy(p => p))).ToHashSet();
-            Assert.Equal(12, edges.Count);
-            foreach (string edge in edges)
-            {
-                float[][] ends = edge.Split(' ').Select(p => p.Trim('(', ')').Split(',').Select(float.Parse).ToArray()).ToArray();
-                Assert.Equal(1, Enumerable.Range(0, 3).Count(i => ends[0][i] != ends[1][i]));
-                Assert.All(ends, e => Assert.True(e[0] is 3 or 4 && e[1] is 5 or 6 && e[2] is 0 or 1));
-            }
+            Vector3[] corners = (from x in new[] { 3, 4 } from y in new[] { 5, 6 } from z in new[] { 0, 1 } select new Vector3(x, y, z)).ToArray();
+            var edges = from a in corners from b in corners
+                        where (a.x != b.x ? 1 : 0) + (a.y != b.y ? 1 : 0) + (a.z != b.z ? 1 : 0) == 1
+                        select Edge(a.ToString(), b.ToString());
+            Assert.Equal(edges.Distinct().OrderBy(e => e), drawn.OrderBy(e => e));
+
+            static string Edge(string from, string to) => string.CompareOrdinal(from, to) < 0 ? from + to : to + from;
         }
     }
 }
