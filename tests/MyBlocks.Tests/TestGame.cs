@@ -23,12 +23,7 @@ namespace MyBlocks.Tests
 
         private static readonly Lazy<WebApiServer> _webApi = new Lazy<WebApiServer>(() =>
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            var server = new WebApiServer(port, new[] { "admin" });
+            var server = new WebApiServer(FreePort(), new[] { "admin" });
             server.Start();
             return server;
         });
@@ -64,6 +59,15 @@ namespace MyBlocks.Tests
             RunUntil(() => ServerClient.GetClient(connection.Id)?.ActiveWorldHandler != null);
             Engine.RunFrame(FrameTime);
             return connection;
+        }
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public static void RunUntil(Func<bool> condition)

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using MyBlocks.Utils;
 using MyBlocks.WebAPI;
 using UnityEngine;
@@ -19,15 +17,10 @@ namespace MyBlocks.Tests
         public void SignInVerifyMessagesAndWorldsGoThroughTheWebService()
         {
             Engine.Reset();
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            using WebApiServer server = new WebApiServer(port, new[] { "alice" });
+            using WebApiServer server = new WebApiServer(TestGame.FreePort(), new[] { "alice" });
             server.Start();
             WebAPIManager web = new GameObject("Web").AddComponent<WebAPIManager>();
-            web.SetBaseAddress($"http://127.0.0.1:{port}/");
+            web.SetBaseAddress(server.BaseAddress);
 
             string aliceToken = Call<string>((done, failed) => web.SignIn("alice", done, failed));
             string bobToken = Call<string>((done, failed) => web.SignIn("bob", done, failed));
@@ -73,9 +66,7 @@ namespace MyBlocks.Tests
             start(value => (result, callbackThread) = (value, Environment.CurrentManagedThreadId),
                 (status, body) => (failure, callbackThread) = (new HttpRequestException(body, null, status), Environment.CurrentManagedThreadId));
 
-            Stopwatch stopwatch = Stopwatch.StartNew();
-            while (callbackThread == null && stopwatch.Elapsed < TimeSpan.FromSeconds(10))
-                Engine.RunFrame(0.02f);
+            TestGame.RunUntil(() => callbackThread != null);
 
             Assert.Equal(Environment.CurrentManagedThreadId, callbackThread);
             return failure == null ? result : throw failure;
