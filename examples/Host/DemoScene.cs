@@ -23,11 +23,6 @@ namespace Host
             PlayerAnimator player = BuildPlayerModel(model, model.GetComponent<SharedPlayer>());
             model.GetComponent<CosmeticController>().SetField("_hats", new[] { "Top Hat", "Cap", "Crown" }.Select(name => Hidden(model.transform, name)).ToList());
             model.SetActive(true);
-            // The default state of each layer.
-            var animator = model.GetComponent<Animator>();
-            animator.Play("Idle");
-            animator.Play("Halt");
-            animator.Play("ShowcaseSet");
 
             var teleport = new GameObject("Teleporter", typeof(Collider2D), typeof(Teleport)).GetComponent<Teleport>();
             teleport.transform.position = new Vector3(5, 0, 0);

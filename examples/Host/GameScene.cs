@@ -11,6 +11,7 @@ using PhoenixLib.Visuals;
 using MyBlocks.WebAPI;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using static Host.SceneBuilder;
 
@@ -87,11 +88,14 @@ namespace Host
                     .SetField("_inputChat", input)
                     .SetField("_dragArea", Child<DragArea>(chat.transform, "Drag Area"));
 
+                // The channel tabs, in the order of Channel.
+                UnityAction[] tabClicks = { chat.SetActiveChannelWorld, chat.SetActiveChannelPM, chat.SetActiveChannelGlobal, chat.SetActiveChannelSystem };
                 foreach (Channel channel in Enum.GetValues<Channel>())
                 {
                     var log = Child<ChatLog>(chat.transform, channel + " Log");
                     log.SetField("_chatMessagePrefab", row).SetField("_content", Child<RectTransform>(log.transform, "Content"));
-                    Child<ChatChannelUI>(chat.transform, channel + " Channel").SetField("_channel", channel).SetField("_chatLog", log);
+                    var tab = Child<ChatChannelUI>(chat.transform, channel + " Channel").SetField("_channel", channel).SetField("_chatLog", log);
+                    tab.gameObject.AddComponent<Button>().onClick.AddListener(tabClicks[(int)channel]);
                 }
             });
         }

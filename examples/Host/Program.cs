@@ -101,6 +101,11 @@ namespace Host
                     if (Enum.TryParse(argument, true, out KeyCode key))
                         UnityEngine.Input.PressKey(key);
                     break;
+                case "axis":
+                    split = argument.LastIndexOf(' ');
+                    if (split > 0 && float.TryParse(argument.Substring(split + 1), out float value))
+                        UnityEngine.Input.SetAxis(argument.Substring(0, split), value);
+                    break;
                 case "wait":
                     return now + (float.TryParse(argument, out float seconds) ? seconds : 0f);
                 default:

@@ -12,12 +12,18 @@ namespace Host
     internal static class SceneBuilder
     {
         /// <summary>
+        /// Seconds that each clip of the model plays (the clips are missing), the punch's aside.
+        /// </summary>
+        public const float ClipLength = 1f;
+
+        /// <summary>
         /// Cosmetic slots in order; slot 3 is the armor.
         /// </summary>
         public static readonly string[] Cosmetics = { "Glasses", "Cape", "Sword", "Armor", "Backpack", "Portal Gun", "Skateboard" };
 
         /// <summary>
-        /// Adds the model's components and parts, and the states its Animator controller holds.
+        /// Adds the model's components and parts, and the states and transitions its Animator controller
+        /// holds.
         /// </summary>
         public static PlayerAnimator BuildPlayerModel(GameObject model, SharedPlayer sharedPlayer)
         {
@@ -41,6 +47,7 @@ namespace Host
             player.Cosmetics[6].AddComponent<SkateboardController>()._player = player;
             player.Cosmetics[5].AddComponent<PortalGun>().portal = Hidden(model.transform, "Portal");
 
+            // The first state of each layer is its default one.
             animator.AddState("Idle", 0, new IdleState());
             animator.AddState("Jump", 0, new JumpState());
             animator.AddState("DoubleJump", 0, new DoubleJump());
@@ -48,17 +55,36 @@ namespace Host
             animator.AddState("Halt", 2, new Halt());
             animator.AddState("Punch", 2, new PunchState());
             animator.AddState("ShowcaseSet", 3, new ShowcaseSet());
-            animator.AddState("Facepalm", 3, new FacepalmState());
-            animator.AddState("Sleep", 3, new SleepState());
-            animator.AddState("Dab", 3, new DabState());
-            animator.AddState("Fart", 3, new FartState());
-            animator.AddState("Burn", 3, new BurnState());
-            animator.AddState("Die", 3, new DieState());
-            animator.AddState("Eat", 3, new EatState());
-            animator.AddState("Portal", 3, new PortalState());
+            var emotes = new (PlayerAnimator.PlayerAnimation, StateMachineBehaviour)[]
+            {
+                (PlayerAnimator.PlayerAnimation.Facepalm, new FacepalmState()),
+                (PlayerAnimator.PlayerAnimation.Sleep, new SleepState()),
+                (PlayerAnimator.PlayerAnimation.Dab, new DabState()),
+                (PlayerAnimator.PlayerAnimation.Fart, new FartState()),
+                (PlayerAnimator.PlayerAnimation.Burn, new BurnState()),
+                (PlayerAnimator.PlayerAnimation.Die, new DieState()),
+                (PlayerAnimator.PlayerAnimation.Eat, new EatState()),
+                (PlayerAnimator.PlayerAnimation.Portal, new PortalState())
+            };
+            foreach (var (emote, state) in emotes)
+            {
+                animator.AddState(emote.ToString(), 3, state);
+                animator.AddTransition("ShowcaseSet", emote.ToString(), "action", (int)emote);
+                animator.AddTransition(emote.ToString(), "ShowcaseReset", ClipLength);
+            }
             var reset = new ShowcaseReset();
             animator.AddState("ShowcaseReset", 3, reset);
             animator.AddState("Feeder", 3, reset);
+            animator.AddTransition("ShowcaseReset", "ShowcaseSet", 0f);
+
+            animator.AddTransition("Idle", "Jump", "jump");
+            animator.AddTransition("Jump", "DoubleJump", "jump");
+            animator.AddTransition("Jump", "Idle", ClipLength);
+            animator.AddTransition("DoubleJump", "Idle", ClipLength);
+            animator.AddTransition("Idle", "SwingSword", "action", (int)PlayerAnimator.PlayerAnimation.SwingSword);
+            animator.AddTransition("SwingSword", "Idle", ClipLength);
+            animator.AddTransition("Halt", "Punch", "punch");
+            animator.AddTransition("Punch", "Halt", PlayerAnimator.MaxPunchTime);
             return player;
         }
 

@@ -551,8 +551,8 @@ namespace MyBlocks.PlayerAsset
             float randomOffsetLastChangeTime = float.MinValue;
             while (_punching)
             {
-                // "punch" stays true for one frame only and is cleared on the first loop pass.
-                if (frameCount == 0)
+                // "punch" stays true for one frame only and is cleared on the second loop pass.
+                if (frameCount == 1)
                 {
                     _anim.SetBool("punch", false);
                 }

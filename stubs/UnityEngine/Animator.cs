@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's animation (UnityEngine): parameters, layer weights and states
-// that carry StateMachineBehaviours. Whoever builds the scene adds the states, as the controller
-// asset would hold them; there are no transitions.
+// that carry StateMachineBehaviours, and the transitions between them. Whoever builds the scene
+// adds the states and transitions, as the controller asset would hold them.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -57,6 +57,11 @@ namespace UnityEngine
         /// </summary>
         [SerializeField] private Dictionary<string, (int Layer, StateMachineBehaviour[] Behaviours)> _states = new Dictionary<string, (int, StateMachineBehaviour[])>();
         /// <summary>
+        /// The controller's transitions: taken when the int parameter equals Value, the bool parameter
+        /// is true (no Value), or, with no parameter, after ClipLength seconds in the From state.
+        /// </summary>
+        [SerializeField] private List<(string From, string To, string Parameter, int? Value, float ClipLength)> _transitions = new List<(string, string, string, int?, float)>();
+        /// <summary>
         /// This Animator's own copies of the states' behaviours, made on first use as in Unity.
         /// </summary>
         private readonly Dictionary<StateMachineBehaviour, StateMachineBehaviour> _behaviours = new Dictionary<StateMachineBehaviour, StateMachineBehaviour>();
@@ -79,6 +84,22 @@ namespace UnityEngine
         {
             _states[stateName] = (layerIndex, behaviours);
         }
+
+        /// <summary>
+        /// Stand-in only: a transition of the controller, taken when the bool parameter is true.
+        /// </summary>
+        public void AddTransition(string fromState, string toState, string boolParameter) => _transitions.Add((fromState, toState, boolParameter, null, 0f));
+
+        /// <summary>
+        /// Stand-in only: a transition of the controller, taken when the int parameter equals value.
+        /// </summary>
+        public void AddTransition(string fromState, string toState, string intParameter, int value) => _transitions.Add((fromState, toState, intParameter, value, 0f));
+
+        /// <summary>
+        /// Stand-in only: a transition of the controller, taken when the state's clip of clipLength
+        /// seconds has played.
+        /// </summary>
+        public void AddTransition(string fromState, string toState, float clipLength) => _transitions.Add((fromState, toState, null, null, clipLength));
 
         /// <summary>
         /// Leaves the current state of the named state's layer, then enters the named state.
@@ -119,10 +140,30 @@ namespace UnityEngine
             return bone;
         }
 
+        /// <summary>
+        /// Each layer starts in its default state, the first one added to it.
+        /// </summary>
+        private void Start()
+        {
+            foreach (var layer in _states.GroupBy(state => state.Value.Layer))
+                Play(layer.First().Key);
+        }
+
+        /// <summary>
+        /// Takes the first transition of each layer's current state whose condition holds, then
+        /// updates the states.
+        /// </summary>
         private void Update()
         {
             foreach (int layer in _currentStates.Keys.ToList())
+            {
+                (string Name, float EnterTime) current = _currentStates[layer];
+                string next = _transitions.FirstOrDefault(t => t.From == current.Name && (t.Parameter == null ? Time.time - current.EnterTime >= t.ClipLength
+                    : t.Value == null ? GetBool(t.Parameter) : GetInteger(t.Parameter) == t.Value)).To;
+                if (next != null)
+                    Play(next);
                 Notify(layer, (b, info) => b.OnStateUpdate(this, info, layer));
+            }
         }
 
         private void Notify(int layer, System.Action<StateMachineBehaviour, AnimatorStateInfo> call)

@@ -79,8 +79,8 @@ namespace MyBlocks.Tests
             TestGame.Run(ServerClient.PrivateMessageCheckInterval + 1);
             string[] lines = Lines(Channel.PM);
             Assert.Equal(3, lines.Length);
-            Assert.Contains("hey pam", lines[2]);
-            Assert.NotEqual(lines[0].Replace("hi quinn", ""), lines[2].Replace("hey pam", "").Replace("quinn", "pam"));
+            Assert.Matches(@"^\[\d\d:\d\d\] pam: hi quinn$", lines[0]);
+            Assert.Matches(@"^\[\d\d:\d\d\] From quinn: hey pam$", lines[2]);
 
             // A check made while one is still running is dropped, and the watermark keeps the next
             // check from repeating what the first one found.
@@ -127,9 +127,10 @@ namespace MyBlocks.Tests
             int switches = 0;
             chat.ActiveChannelChanged += _ => switches++;
 
-            chat.SetActiveChannelGlobal();
-            chat.SetActiveChannelGlobal();
-            Assert.Equal(1, switches);
+            // The channel tabs of the scene.
+            foreach (string tab in new[] { "PM Channel", "Global Channel", "Global Channel" })
+                GameObject.Find(tab).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.Equal(2, switches);
             Assert.Equal(new[] { "Global Log" }, chat.GetComponentsInChildren<ChatLog>().Select(l => l.name));
 
             chat.ShowInput(true);

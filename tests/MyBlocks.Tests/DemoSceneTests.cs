@@ -74,19 +74,24 @@ namespace MyBlocks.Tests
         }
 
         [Fact]
-        public void TheEmoteDropdownPlaysWithItsOffsetAndLocksWhileShowcasing()
+        public void AnEmoteFromTheDropdownPlaysWithItsOffsetLocksItAndResetsAfterItsClip()
         {
             Click("Close Start Menu");
+            Toggle("Backpack");
             var dropdown = Find<TMP_Dropdown>("Emotes");
             Assert.Equal("Select Emote", dropdown.options[dropdown.value].text);
 
             dropdown.value = 1;
-            Assert.Equal((int)PlayerAnimator.PlayerAnimation.Dab, _anim.GetInteger("action"));
             Assert.Equal("Select Emote", dropdown.options[dropdown.value].text);
-
-            _anim.Play("Dab");
             Engine.RunFrame(0.02f);
-            Assert.False(dropdown.interactable);
+            Assert.True(_anim.GetCurrentAnimatorStateInfo(3).IsName("Dab"));
+            Assert.Equal((true, true, false, false), (_player.handIKL.gameObject.activeSelf, _player.handIKR.gameObject.activeSelf, _player.Cosmetics[4].activeSelf, dropdown.interactable));
+
+            Engine.RunFrame(1f);
+            Engine.RunFrame(0.02f);
+            Assert.True(_anim.GetCurrentAnimatorStateInfo(3).IsName("ShowcaseSet"));
+            Assert.Equal((false, false, true, true), (_player.handIKL.gameObject.activeSelf, _player.handIKR.gameObject.activeSelf, _player.Cosmetics[4].activeSelf, dropdown.interactable));
+            Assert.Equal((int)PlayerAnimator.PlayerAnimation.None, _anim.GetInteger("action"));
         }
 
         [Fact]

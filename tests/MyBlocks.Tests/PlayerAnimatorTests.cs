@@ -42,7 +42,7 @@ namespace MyBlocks.Tests
             Assert.Equal(2f, _anim.GetFloat("velocity"));
             Assert.Equal(0.8f, _anim.GetFloat("vertical"), 3);
             Assert.Equal(0f, _anim.GetFloat("pause"));
-            Assert.Equal(0.52f, _anim.GetFloat("normalized"), 3);
+            Assert.Equal(0.5f, _anim.GetFloat("normalized"), 3);
             Assert.False(_anim.GetBool("skating"));
 
             _player.SetSkateLayerWeightOn(true);
@@ -82,11 +82,14 @@ namespace MyBlocks.Tests
             Assert.Equal(2, _anim.GetInteger("punchDirection"));
 
             Engine.RunFrame(0.4f);
+            Assert.True(_anim.GetCurrentAnimatorStateInfo(2).IsName("Punch"));
             Engine.RunFrame(0.02f);
             Assert.True(_player.HAND.activeSelf);
             Engine.RunFrame(0.04f);
             Engine.RunFrame(0.02f);
             Assert.False(_player.HAND.activeSelf);
+            Engine.RunFrame(0.4f);
+            Assert.True(_anim.GetCurrentAnimatorStateInfo(2).IsName("Halt"));
         }
 
         [Fact]
@@ -107,24 +110,13 @@ namespace MyBlocks.Tests
         }
 
         [Fact]
-        public void AnEmoteHidesCosmeticFourUntilRestoredWithTheHandIkOff()
+        public void TheHandFollowsItsIkTargetAndACosmeticFourHiddenBeforeAnEmoteStaysHidden()
         {
-            _player.ToggleCosmetics(4, true);
-            _player.PlayAnimation(PlayerAnimator.PlayerAnimation.Dab);
-            Assert.Equal((int)PlayerAnimator.PlayerAnimation.Dab, _anim.GetInteger("action"));
-            Assert.False(_player.Cosmetics[4].activeSelf);
-
             _player.Dab();
             _player.handIKL.position = new Vector3(1, 2, 0);
             Engine.RunFrame(0.02f);
             Assert.Equal("(1, 2, 0)", _anim.GetBoneTransform(HumanBodyBones.LeftHand).position.ToString());
 
-            _player.RestoreCosmetics();
-            Assert.True(_player.Cosmetics[4].activeSelf);
-            Assert.False(_player.handIKL.gameObject.activeSelf);
-            Assert.False(_player.handIKR.gameObject.activeSelf);
-
-            _player.ToggleCosmetics(4, false);
             _player.PlayAnimation(PlayerAnimator.PlayerAnimation.Fart);
             _player.RestoreCosmetics();
             Assert.False(_player.Cosmetics[4].activeSelf);

@@ -24,19 +24,6 @@ namespace MyBlocks.Tests
         }
 
         [Fact]
-        public void DabTurnsOnBothHandIkTargetsAndFacepalmTheLeftOne()
-        {
-            _anim.Play("Dab");
-            Assert.True(_player.handIKL.gameObject.activeSelf);
-            Assert.True(_player.handIKR.gameObject.activeSelf);
-
-            _player.RestoreCosmetics();
-            _anim.Play("Facepalm");
-            Assert.True(_player.handIKL.gameObject.activeSelf);
-            Assert.False(_player.handIKR.gameObject.activeSelf);
-        }
-
-        [Fact]
         public void EmoteStatesPlayTheirParticlesAndSounds()
         {
             _anim.Play("Burn");
@@ -52,22 +39,26 @@ namespace MyBlocks.Tests
             Assert.Same(_sounds[5], _source.clip);
             _anim.Play("Die");
             Assert.Same(_sounds[7], _source.clip);
+            _anim.Play("Facepalm");
+            Assert.Equal((true, false), (_player.handIKL.gameObject.activeSelf, _player.handIKR.gameObject.activeSelf));
         }
 
         [Fact]
-        public void JumpAppliesOnExitAndDoubleJumpHoldsJumpState()
+        public void AJumpAppliesOnLeavingJumpAndASecondJumpHoldsDoubleJumpUntilItsClipEnds()
         {
-            _anim.Play("Jump");
+            _player.OnPlayerJumped();
+            Engine.RunFrame(0.02f);
+            Assert.True(_anim.GetCurrentAnimatorStateInfo(0).IsName("Jump"));
             Assert.Equal(0f, _player._gravity);
-            _anim.Play("Idle");
-            Assert.Equal(5f, _player._gravity);
+
+            _player.OnPlayerJumped();
+            Engine.RunFrame(0.02f);
+            Assert.True(_anim.GetCurrentAnimatorStateInfo(0).IsName("DoubleJump"));
+            Assert.Equal((5f, 1), (_player._gravity, _anim.GetInteger("jumpState")));
             Assert.Same(_sounds[1], _source.clip);
 
-            _player._gravity = 0;
-            _anim.Play("DoubleJump");
-            Assert.Equal(1, _anim.GetInteger("jumpState"));
-            Assert.Equal(5f, _player._gravity);
-            _anim.Play("Idle");
+            Engine.RunFrame(1.1f);
+            Assert.True(_anim.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
             Assert.Equal(0, _anim.GetInteger("jumpState"));
         }
 
@@ -75,12 +66,13 @@ namespace MyBlocks.Tests
         public void IdleResetsTheIdleTimerOnEntryAndWhileSkating()
         {
             _anim.Play("Jump");
-            Engine.RunFrame(1f);
-            Engine.RunFrame(1f);
-            Assert.True(_anim.GetFloat("idling") > 1f);
+            Engine.RunFrame(0.9f);
+            Engine.RunFrame(0.02f);
+            Assert.True(_anim.GetFloat("idling") > 0.9f);
 
-            _anim.Play("Idle");
-            Engine.RunFrame(1f);
+            // The jump's clip ends and Idle is entered.
+            Engine.RunFrame(0.2f);
+            Engine.RunFrame(0.02f);
             Assert.Equal(0f, _anim.GetFloat("idling"));
 
             _player.SetSkateLayerWeightOn(true);
@@ -123,25 +115,8 @@ namespace MyBlocks.Tests
             _anim.Play("ShowcaseReset");
             Assert.Equal(135f, _player.transform.rotation.eulerAngles.y, 3);
             Assert.True(_player.root.gameObject.activeSelf);
-        }
 
-        [Fact]
-        public void ShowcaseSetRaisesLayerThreeOnExitAndShowcaseResetDropsItAndRestores()
-        {
-            Assert.Equal((int)PlayerAnimator.PlayerAnimation.None, _anim.GetInteger("action"));
-            _player.ToggleCosmetics(4, true);
-            _player.PlayAnimation(PlayerAnimator.PlayerAnimation.Dab);
-            _anim.Play("Dab");
-            Assert.True(_player.IsShowcasing());
-
-            _anim.Play("ShowcaseReset");
-            Assert.Equal((int)PlayerAnimator.PlayerAnimation.Dab, _anim.GetInteger("action"));
-            _anim.Play("ShowcaseSet");
-            Assert.Equal((int)PlayerAnimator.PlayerAnimation.None, _anim.GetInteger("action"));
-            Assert.False(_player.IsShowcasing());
-            Assert.True(_player.Cosmetics[4].activeSelf);
-            Assert.False(_player.handIKL.gameObject.activeSelf);
-
+            // Of the reset states, only Feeder clears the action on entry.
             _anim.SetInteger("action", (int)PlayerAnimator.PlayerAnimation.Dab);
             _anim.Play("Feeder");
             Assert.Equal((int)PlayerAnimator.PlayerAnimation.None, _anim.GetInteger("action"));

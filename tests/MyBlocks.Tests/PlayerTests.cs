@@ -150,6 +150,7 @@ namespace MyBlocks.Tests
             Input.PressKey(KeyCode.Space);
             Engine.RunFrame(TestGame.FrameTime);
             Assert.True(animator.GetBool("jump"));
+            Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Jump"));
 
             player.transform.position += new Vector3(0, 5);
             Input.PressKey(KeyCode.Space);
