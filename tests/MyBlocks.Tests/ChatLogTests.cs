@@ -32,6 +32,8 @@ namespace MyBlocks.Tests
             log.Clear();
             Engine.RunFrame(0.1f);
             Assert.Equal(0, content.childCount);
+            log.AddMessage("after");
+            Assert.Equal("after", content.GetChild(0).GetComponentsInChildren<TextMeshProUGUI>().Single().text);
         }
     }
 }

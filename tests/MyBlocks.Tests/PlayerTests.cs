@@ -24,7 +24,7 @@ namespace MyBlocks.Tests
         }
 
         [Fact]
-        public void AJoiningPlayerIsSpawnedForAllLoggedAndGetsTheIdListsAndTheOthers()
+        public void AJoiningPlayerIsSpawnedForAllLoggedGetsTheIdListsAndTheOthersAndRejoinsWhereItLeft()
         {
             TestGame.Start("joan");
             Assert.Same(TestWorld.World, WorldManager.Instance.ActiveWorld);
@@ -40,10 +40,14 @@ namespace MyBlocks.Tests
             var spawned = received.Where(m => m.Id == (ushort)ServerToClientId.PlayerSpawn).Select(m => m.GetUShort());
             Assert.Equal(new[] { bob.Id, Client.MyId }, spawned);
 
+            ServerPlayer(bob.Id).transform.position = new Vector3(20.25f, 60);
             Server.Instance.DisconnectClient(bob.Id);
             TestGame.Run(0.1f);
             Assert.False(Player.Players.ContainsKey(bob.Id));
             Assert.Equal("system_player_left", LogKeys.Last());
+
+            TestWorld.SetWorld(World.DeserializeWorldFromJson(World.SerializeWorldToJson(TestWorld.World)));
+            Assert.Equal(new Vector3(20.25f, 60).ToString(), ServerPlayer(TestGame.Join("bob").Id).transform.position.ToString());
         }
 
         [Fact]
@@ -111,7 +115,7 @@ namespace MyBlocks.Tests
         }
 
         [Fact]
-        public void CheckpointsSetTheRespawnPointShowTheLocalOneAndResetItsPlayersWhenBrokenByTheLastHitter()
+        public void CheckpointsSetTheRespawnPointShowTheLocalOneUntilRemovedAndResetItsPlayersWhenBrokenByTheLastHitter()
         {
             TestGame.Start("joan");
             Connection bob = TestGame.Join("bob");
@@ -131,6 +135,7 @@ namespace MyBlocks.Tests
             Assert.False(((CheckpointBlock)world.GetBlockData(first).FunctionalBlock).IsActive);
             Assert.True(((CheckpointBlock)world.GetBlockData(second).FunctionalBlock).IsActive);
 
+            CheckpointBlock removed = (CheckpointBlock)world.GetBlockData(second).FunctionalBlock;
             WorldDamageHandler.DamageData damage = null;
             TestWorld.DamageHandler.BlockDamageUpdated += d => damage = d;
             Assert.True(TestWorld.PunchBlock(second, joan));
@@ -138,6 +143,11 @@ namespace MyBlocks.Tests
             Assert.Same(BaseMod.BlockAir, world.GetBlockDefinition(second));
             Assert.Same(ServerPlayer(bob.Id), damage.GetLastHitPlayer());
             Assert.Equal((null, null), (joan.CustomRespawnPosition, ServerPlayer(bob.Id).CustomRespawnPosition));
+
+            joan.transform.position = new Vector3(10.5f, 90);
+            TestGame.Run(0.1f);
+            Assert.True(((CheckpointBlock)world.GetBlockData(first).FunctionalBlock).IsActive);
+            Assert.True(removed.IsActive);
         }
 
         [Fact]

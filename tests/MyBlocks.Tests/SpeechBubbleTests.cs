@@ -45,9 +45,10 @@ namespace MyBlocks.Tests
         }
 
         [Fact]
-        public void EachTargetHasOneBubbleThatFollowsItAndHidesAfterItsTimeIntoThePool()
+        public void EachTargetHasOneBubbleThatFollowsItAndHidesIntoThePoolItsTimeAfterTheLastText()
         {
             _manager.ShowSpeechBubble("hello", _speaker, Vector3.up, 5);
+            Engine.RunFrame(3);
             _manager.ShowSpeechBubble("again", _speaker, Vector3.up, 5);
             SpeechBubble bubble = ActiveBubbles.Single();
             Assert.Equal("hello\nagain", Text(bubble));

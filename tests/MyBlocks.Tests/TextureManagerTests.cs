@@ -40,45 +40,33 @@ namespace MyBlocks.Tests
         [Fact]
         public void ReloadTextures_ColoursThePaddingFromTheEdges()
         {
-            Texture2D atlas = TextureManager.Instance.GetTexture(MaterialType.Transparent);
-            const int padding = TextureManager.AtlasPadding / 2;
-
-            foreach (string id in TextureIds)
+            // 4 x 4 pixels, each of its own colour.
+            byte[] png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAQAAAAECAIAAAAmkwkpAAAALElEQVR42g3HQQEAMBDCsMlBGEIqBWEVs8svL6FhwfBSWlbsZXRsuItUJsoHK/IYQbvQXfsAAAAASUVORK5CYII=");
+            WithExternalTexture("edges", png, () =>
             {
-                Rect rect = TextureManager.Instance.GetTextureRect(TextureType.Transparent, id);
+                Texture2D atlas = TextureManager.Instance.GetTexture(MaterialType.Transparent);
+                Rect rect = TextureManager.Instance.GetTextureRect(TextureType.Transparent, "edges");
                 int x = (int)(rect.xMin * atlas.width), y = (int)(rect.yMin * atlas.height);
+                const int padding = TextureManager.AtlasPadding / 2;
                 for (int dx = -padding; dx < 4 + padding; dx++)
                 {
                     for (int dy = -padding; dy < 4 + padding; dy++)
-                        Assert.Equal(ColourOf(id), atlas.GetPixel(x + dx, y + dy));
+                        Assert.Equal(atlas.GetPixel(x + Math.Clamp(dx, 0, 3), y + Math.Clamp(dy, 0, 3)), atlas.GetPixel(x + dx, y + dy));
                 }
-            }
+            });
         }
 
         [Fact]
         public void ReloadTextures_IndexesExternalFilesAfterTheBuiltInOnes()
         {
-            string dataPath = Application.dataPath;
-            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(Path.Combine(folder, "Textures", "default"));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources", "Textures", "default", "damage_1.png"),
-                Path.Combine(folder, "Textures", "default", "stone.png"));
-            try
+            byte[] damage = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Resources", "Textures", "default", "damage_1.png"));
+            WithExternalTexture("stone", damage, () =>
             {
-                Application.dataPath = folder;
-                TextureManager.Instance.ReloadTextures(TextureManager.DefaultTexturePackName);
-
                 Texture2D atlas = TextureManager.Instance.GetTexture(MaterialType.Opaque);
                 Rect stone = TextureManager.Instance.GetTextureRect(TextureType.Opaque, "stone");
                 Assert.Equal(ColourOf("damage_1"), atlas.GetPixel((int)(stone.xMin * atlas.width), (int)(stone.yMin * atlas.height)));
                 Assert.NotEqual(TextureManager.Instance.GetTextureRect(TextureType.Opaque, "damage_1"), stone);
-            }
-            finally
-            {
-                Application.dataPath = dataPath;
-                TextureManager.Instance.ReloadTextures(TextureManager.DefaultTexturePackName);
-                Directory.Delete(folder, true);
-            }
+            });
         }
 
         [Fact]
@@ -106,6 +94,29 @@ namespace MyBlocks.Tests
             {
                 Assert.Equal(expected.x, actual.x, 5);
                 Assert.Equal(expected.y, actual.y, 5);
+            }
+        }
+
+        /// <summary>
+        /// Runs check with the textures reloaded from a data folder holding Textures/default/{name}.png.
+        /// </summary>
+        private static void WithExternalTexture(string name, byte[] png, Action check)
+        {
+            string dataPath = Application.dataPath;
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(folder, "Textures", "default"));
+            File.WriteAllBytes(Path.Combine(folder, "Textures", "default", name + ".png"), png);
+            try
+            {
+                Application.dataPath = folder;
+                TextureManager.Instance.ReloadTextures(TextureManager.DefaultTexturePackName);
+                check();
+            }
+            finally
+            {
+                Application.dataPath = dataPath;
+                TextureManager.Instance.ReloadTextures(TextureManager.DefaultTexturePackName);
+                Directory.Delete(folder, true);
             }
         }
 

@@ -181,8 +181,9 @@ namespace MyBlocks.Tests
             TestGame.Start("gen");
             World generated = WorldManager.Instance.GetWorldHandler("test").World;
             Assert.Equal((new Vector2Int(200, 100), new Vector2Int(7, 4)), (generated.Size, generated.ChunkSize));
-            Assert.Same(BaseMod.BlockAir, generated.GetBlockDefinition(generated.SpawnPoint));
-            Assert.Same(BaseMod.BlockGrass, generated.GetBlockDefinition(generated.SpawnPoint + new Vector2Int(0, -1)));
+            var column = Enumerable.Range(0, 6).Select(depth => generated.SpawnPoint + new Vector2Int(0, -depth)).ToArray();
+            Assert.Equal(new[] { BaseMod.BlockAir, BaseMod.BlockGrass, BaseMod.BlockDirt, BaseMod.BlockDirt, BaseMod.BlockDirt, BaseMod.BlockStone }, column.Select(generated.GetBlockDefinition));
+            Assert.Equal(new[] { BaseMod.PanelNone, BaseMod.PanelDirt, BaseMod.PanelDirt }, column.Take(3).Select(generated.GetPanel));
             Assert.Same(BaseMod.BlockStone, generated.GetBlockDefinition(new Vector2Int(0, 0)));
 
             string dataPath = Application.dataPath;
@@ -201,7 +202,7 @@ namespace MyBlocks.Tests
         }
 
         [Fact]
-        public void TheBackgroundFollowsTheActiveWorldFallsBackToTheFirstHidesOnSceneChangeAndSitsBeforeTheCamera()
+        public void TheBackgroundFollowsTheActiveWorldFallsBackToTheFirstHidesOnSceneChangeUntilSetAgainAndSitsBeforeTheCamera()
         {
             TestGame.Start("bea");
             BackgroundManager backgrounds = BackgroundManager.Instance;
@@ -214,6 +215,8 @@ namespace MyBlocks.Tests
 
             UnityEngine.SceneManagement.SceneManager.LoadScene(99);
             Assert.False(backgrounds.ActiveBackground.activeSelf);
+            backgrounds.SetBackground(backgrounds.Backgrounds[1].Id);
+            Assert.True(backgrounds.ActiveBackground.activeSelf);
         }
 
         private class TickCounter : FunctionalBlock, VoxelPhysics.ITrigger
