@@ -157,8 +157,9 @@ namespace UnityEngine
         {
             foreach (int layer in _currentStates.Keys.ToList())
             {
-                (string Name, float EnterTime) current = _currentStates[layer];
-                string next = _transitions.FirstOrDefault(t => t.From == current.Name && (t.Parameter == null ? Time.time - current.EnterTime >= t.ClipLength
+                string current = _currentStates[layer].Name;
+                float played = GetCurrentAnimatorStateInfo(layer).normalizedTime;
+                string next = _transitions.FirstOrDefault(t => t.From == current && (t.Parameter == null ? played >= t.ClipLength
                     : t.Value == null ? GetBool(t.Parameter) : GetInteger(t.Parameter) == t.Value)).To;
                 if (next != null)
                     Play(next);
