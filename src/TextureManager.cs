@@ -170,6 +170,7 @@ namespace MyBlocks
         public void ReloadTextures(string texturePack)
         {
             Resources.UnloadUnusedAssets();
+            _textureIndexDictionary.Clear();
 
             // Only readable textures are kept, because packing has to read their pixels.
             Texture2D[] defaultTextures = Resources.LoadAll<Texture2D>("Textures/" + texturePack)

@@ -95,10 +95,10 @@ namespace MyBlocks
             RemoveChunkRenderers();
 
             //Construct chunk renderers that match the world's chunk count.
-            if (_chunkRendererClusters == null || _chunkRendererClusters.GetLength(0) != World.Size.x ||
-                _chunkRendererClusters.GetLength(1) != World.Size.y)
+            if (_chunkRendererClusters == null || _chunkRendererClusters.GetLength(0) != World.ChunkSize.x ||
+                _chunkRendererClusters.GetLength(1) != World.ChunkSize.y)
             {
-                _chunkRendererClusters = new ChunkRendererCluster[World.Size.x, World.Size.y];
+                _chunkRendererClusters = new ChunkRendererCluster[World.ChunkSize.x, World.ChunkSize.y];
             }
 
             for (int x = 0; x < World.ChunkSize.x; x++)

@@ -334,6 +334,11 @@ namespace MyBlocks.PlayerAsset
                 ARMOR.SetFloat("_Cutoff", 1f);
             }
 
+            if (!_handSkinnedMeshRenderer)
+            {
+                return;
+            }
+
             if (t)
             {
                 PUNCH_ARMOR.SetFloat("_Cutoff", 0.1f);

@@ -20,9 +20,10 @@ namespace MyBlocks.PlayerAsset
         // Check if the player triggered the portal
         public void OnTriggerEnter2D(Collider2D collision)
         {
-            // Moves Player to teleportpoint for any collider centred more than 0.2 from the
-            // portal. Assigning a Vector2 sets z to 0.
-            if (Vector2.Distance(transform.position, collision.transform.position) > 0.2f)
+            // Moves Player to teleportpoint when the player's collider is centred more than 0.2
+            // from the portal. Assigning a Vector2 sets z to 0.
+            if (collision.gameObject.tag == "Player" &&
+                Vector2.Distance(transform.position, collision.transform.position) > 0.2f)
             {
                 Player.transform.position = new Vector2(teleportpoint.position.x, teleportpoint.position.y);
             }

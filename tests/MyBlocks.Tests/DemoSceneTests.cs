@@ -163,6 +163,9 @@ namespace MyBlocks.Tests
 
             _player.transform.position = new Vector3(0, 0, 0);
             Engine.RunFrame(0.02f);
+            new GameObject("Rock", typeof(Collider2D)).transform.position = new Vector3(4.5f, 0, 0);
+            Engine.RunFrame(0.02f);
+            Assert.Equal("(0, 0, 0)", _player.transform.position.ToString());
             _player.transform.position = new Vector3(4.5f, 0, 0);
             Engine.RunFrame(0.02f);
             Assert.Equal("(-5, 0, 0)", _player.transform.position.ToString());

@@ -107,6 +107,13 @@ namespace MyBlocks.Tests
             _player.ToggleCosmetics(3, false);
             Assert.Equal(1f, body.GetFloat("_Cutoff"));
             Assert.Equal(1f, hand.GetFloat("_Cutoff"));
+
+            // A model without a punch hand renderer still starts and shows the body's armor.
+            _player._handSkinnedMeshRenderer = null;
+            PlayerAnimator handless = UnityEngine.Object.Instantiate(_player);
+            Engine.RunFrame(0.02f);
+            handless.ToggleCosmetics(3, true);
+            Assert.Equal(0.1f, handless._playerSkinnedMeshRenderer.materials[2].GetFloat("_Cutoff"));
         }
 
         [Fact]

@@ -32,6 +32,10 @@ namespace MyBlocks.Tests
             _manager.ClearSpeechBubbles();
             _manager.ShowSpeechBubble(new string('x', 70), _speaker, Vector3.up, 5);
             Assert.Equal(new string('x', 32) + "-\n" + new string('x', 32) + "-\n" + new string('x', 6), Text(ActiveBubbles.Single()));
+
+            _manager.ClearSpeechBubbles();
+            _manager.ShowSpeechBubble(new string('x', 50) + " " + new string('y', 14), _speaker, Vector3.up, 5);
+            Assert.Equal(new string('x', 32) + "-\n" + new string('x', 18) + "\n" + new string('y', 14), Text(ActiveBubbles.Single()));
         }
 
         [Fact]

@@ -54,6 +54,7 @@ namespace MyBlocks.Tests
                         Assert.Equal(atlas.GetPixel(x + Math.Clamp(dx, 0, 3), y + Math.Clamp(dy, 0, 3)), atlas.GetPixel(x + dx, y + dy));
                 }
             });
+            Assert.False(TextureManager.Instance.ContainsTexture("edges"));
         }
 
         [Fact]

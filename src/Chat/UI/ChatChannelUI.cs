@@ -56,6 +56,15 @@ namespace MyBlocks.Chat.UI
             WorldManager.ActiveWorldChanged -= OnActiveWorldChanged;
         }
 
+        private void OnDestroy()
+        {
+            // The system handler stays on the world log while disabled, and comes off it here.
+            if (_currentWorld != null && this.Channel == Channel.System)
+            {
+                _currentWorld.WorldLog.LogMessageAdded -= AddSystemMessage;
+            }
+        }
+
         private void OnChatMessageReceived(ChatMessage chatMessage)
         {
             if (chatMessage.Channel != _channel)

@@ -107,13 +107,13 @@ namespace MyBlocks.Chat.UI
                 // reset line length based on last space or manual \n
                 if (c == ' ')
                 {
-                    lastSpaceIndex = result.Length - 1;
-
-                    if (wordStart != -1 && i - wordStart > wordLimit)
+                    if (wordStart != -1 && result.Length - 1 - wordStart > wordLimit)
                     {
                         EvaluateWordSplit(result, ref wordStart, ref currentCount);
                     }
                     wordStart = -1;
+                    // Taken after the split, whose hyphens move the space along.
+                    lastSpaceIndex = result.Length - 1;
                 }
                 else if (c == '\n')
                 {
@@ -123,7 +123,7 @@ namespace MyBlocks.Chat.UI
                 }
                 else if (wordStart == -1)
                 {
-                    wordStart = i;
+                    wordStart = result.Length - 1;
                 }
 
                 // Wraps at the last space once the line reaches 32. Example: a 32-char buffer with

@@ -16,7 +16,7 @@ namespace MyBlocks.PlayerAsset.Demo
         private void OnDestroy()
         {
             // Only the vertical offset is kept, and X is always saved as -10.
-            location.SetLastPosition((Vector3.up * rect.localPosition.y) + (Vector3.right * -10));
+            location.SetLastPosition((Vector3.up * rect.position.y) + (Vector3.right * -10));
         }
     }
 }
