@@ -24,9 +24,9 @@ namespace MyBlocks
         public void ReloadMods()
         {
             // Registries are emptied first so a reload does not register items twice.
-            foreach (var i in IdentifiableManagerManager.ManagerDictionary.Values)
+            foreach (var manager in IdentifiableManagerManager.ManagerDictionary.Values)
             {
-                i.Clear();
+                manager.Clear();
             }
 
             _modInitializers.Clear();
@@ -55,9 +55,9 @@ namespace MyBlocks
                 _modInitializers[i].Initialize();
             }
 
-            foreach (var i in IdentifiableManagerManager.ManagerDictionary.Values)
+            foreach (var manager in IdentifiableManagerManager.ManagerDictionary.Values)
             {
-                i.OnAllItemsLoaded();
+                manager.OnAllItemsLoaded();
             }
         }
     }

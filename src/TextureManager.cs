@@ -120,19 +120,19 @@ namespace MyBlocks
             // Atlases must be registered before materials, because AddMaterial looks up the atlas
             // by texture type. The opaque atlas has no alpha channel (RGB24) and the transparent
             // one keeps alpha.
-            Texture2D textureAtlas = new Texture2D(1, 1, TextureFormat.RGB24, true)
+            Texture2D opaqueAtlas = new Texture2D(1, 1, TextureFormat.RGB24, true)
             {
                 filterMode = FilterMode.Point,
                 wrapMode = TextureWrapMode.Clamp
             };
-            AddTextureAtlas(TextureType.Opaque.ToString(), TextureType.Opaque, textureAtlas);
+            AddTextureAtlas(TextureType.Opaque.ToString(), TextureType.Opaque, opaqueAtlas);
 
-            Texture2D textureAtlas2 = new Texture2D(1, 1, TextureFormat.RGBA32, true)
+            Texture2D transparentAtlas = new Texture2D(1, 1, TextureFormat.RGBA32, true)
             {
                 filterMode = FilterMode.Point,
                 wrapMode = TextureWrapMode.Clamp
             };
-            AddTextureAtlas(TextureType.Transparent.ToString(), TextureType.Transparent, textureAtlas2);
+            AddTextureAtlas(TextureType.Transparent.ToString(), TextureType.Transparent, transparentAtlas);
 
             // Every material except Opaque shares the transparent atlas. Liquid is the only
             // material registered without collisions.
@@ -190,8 +190,6 @@ namespace MyBlocks
                 _textureIndexDictionary[textureKey] = i;
             }
 
-            string texturesDirectory = Application.dataPath + "/Textures/" + texturePack + "/";
-
             List<string> externalFilePaths = LoadExternalTextures(texturePack);
             Texture2D[] textures = new Texture2D[externalFilePaths.Count];
 
@@ -238,14 +236,14 @@ namespace MyBlocks
             foreach (KeyValuePair<TextureType, TextureData> textureAtlas in _textureAtlases)
             {
                 _textureRects[textureAtlas.Key] = CreateAtlasTexture(textureAtlas.Value.Atlas);
-                Rect[] fRects = _textureRects[textureAtlas.Key];
-                ColorExistingPadding(textureAtlas.Value.Atlas, fRects, AtlasPadding);
+                Rect[] rects = _textureRects[textureAtlas.Key];
+                ColorExistingPadding(textureAtlas.Value.Atlas, rects, AtlasPadding);
 
-                _textureSprites[textureAtlas.Key] = new Sprite[fRects.Length];
-                Sprite[] fSprites = _textureSprites[textureAtlas.Key];
-                for (int i = 0; i < fRects.Length; i++)
+                _textureSprites[textureAtlas.Key] = new Sprite[rects.Length];
+                Sprite[] sprites = _textureSprites[textureAtlas.Key];
+                for (int i = 0; i < rects.Length; i++)
                 {
-                    fSprites[i] = CreateSprite(textureAtlas.Value.Atlas, fRects[i]);
+                    sprites[i] = CreateSprite(textureAtlas.Value.Atlas, rects[i]);
                 }
             }
 
@@ -273,9 +271,7 @@ namespace MyBlocks
         /// </summary>
         public Rect[] CreateAtlasTexture(Texture2D atlasTexture)
         {
-            Rect[] fRects = atlasTexture.PackTextures(_textures, AtlasPadding, MaxAtlasSize);
-
-            return fRects;
+            return atlasTexture.PackTextures(_textures, AtlasPadding, MaxAtlasSize);
         }
 
         /// <summary>
@@ -314,9 +310,9 @@ namespace MyBlocks
             // captured.
             atlas.Reinitialize(MaxAtlasSize, MaxAtlasSize);
 
-            TextureData fTextureData = new TextureData {Atlas = atlas};
+            TextureData textureData = new TextureData {Atlas = atlas};
             _textureTypes[textureTypeId] = textureType;
-            _textureAtlases[textureType] = fTextureData;
+            _textureAtlases[textureType] = textureData;
         }
 
         /// <summary>
@@ -331,14 +327,14 @@ namespace MyBlocks
             Material textureMaterial, bool hasCollisions)
         {
             // The atlas for textureType must already be added, or this lookup throws.
-            MaterialData fMaterialData = new MaterialData
+            MaterialData materialData = new MaterialData
             {
                 Atlas = _textureAtlases[textureType].Atlas, TextureMaterial = textureMaterial,
                 HasCollisions = hasCollisions, TextureType = textureType
             };
             _materialTextureDictionary[materialType] = textureType;
             _materialTypes[materialTypeId] = materialType;
-            _atlases[materialType] = fMaterialData;
+            _atlases[materialType] = materialData;
         }
 
         /// <summary>
@@ -415,9 +411,7 @@ namespace MyBlocks
             rect.x *= texture.width;
             rect.y *= texture.height;
 
-            Sprite sprite = Sprite.Create(texture, rect, new Vector2(0, 0), rect.width, 1, SpriteMeshType.FullRect);
-
-            return sprite;
+            return Sprite.Create(texture, rect, new Vector2(0, 0), rect.width, 1, SpriteMeshType.FullRect);
         }
 
         private Sprite CreateSprite(TextureType textureType, string textureID)

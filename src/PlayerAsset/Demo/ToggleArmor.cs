@@ -5,18 +5,18 @@ namespace MyBlocks.PlayerAsset.Demo
 {
     public class ToggleArmor : MonoBehaviour
     {
-        Toggle _t;
+        Toggle _toggle;
         public PlayerAnimator _player;
 
         void Start()
         {
-            _t = GetComponent<Toggle>();
+            _toggle = GetComponent<Toggle>();
         }
 
         public void Update()
         {
             // Armor visibility follows the toggle every frame.
-            _player.EnableArmor(_t.isOn);
+            _player.EnableArmor(_toggle.isOn);
         }
     }
 }

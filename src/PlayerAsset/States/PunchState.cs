@@ -8,21 +8,21 @@ namespace MyBlocks.PlayerAsset.States
     /// </summary>
     public class PunchState : StateMachineBehaviour
     {
-        PlayerAnimator _p;
+        PlayerAnimator _playerAnimator;
         public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
             animator.SetLayerWeight(layerIndex, 1);
-            _p = animator.GetComponent<PlayerAnimator>();
-            _p.StartPunchInternal();
-            if (!_p.FacingRight())
-                _p.Mirror(-1);
+            _playerAnimator = animator.GetComponent<PlayerAnimator>();
+            _playerAnimator.StartPunchInternal();
+            if (!_playerAnimator.FacingRight())
+                _playerAnimator.Mirror(-1);
         }
 
         public override void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
             animator.SetLayerWeight(layerIndex, 0);
-            _p.Mirror(1);
-            _p.EndPunchInternal();
+            _playerAnimator.Mirror(1);
+            _playerAnimator.EndPunchInternal();
         }
     }
 }
