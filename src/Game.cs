@@ -70,7 +70,7 @@ namespace MyBlocks
             var box = collider.GetVoxelBox();
             // Bounds are local to the box, so both corners are offset by StartPoint to get world
             // positions.
-            DebugDrawBox((Vector3)(box.StartPoint + box.Bounds.Min), (Vector3)(box.StartPoint + box.Bounds.Max), color, duration);
+            DebugDrawBox(box.StartPoint + box.Bounds.Min, box.StartPoint + box.Bounds.Max, color, duration);
         }
 
         /// <summary>

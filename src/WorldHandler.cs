@@ -625,8 +625,7 @@ namespace MyBlocks
         /// </summary>
         private static void ServerSendOwnerChange(WorldHandler worldHandler, string owner)
         {
-            MessageSendMode sendMode = MessageSendMode.Reliable;
-            Message message = Message.Create(sendMode, ServerToClientId.OwnerChange);
+            Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.OwnerChange);
 
             // A null owner goes out as an empty string.
             message.Add(owner ?? "");
@@ -646,8 +645,7 @@ namespace MyBlocks
 
         private static void ServerSendBackgroundChange(WorldHandler worldHandler, string backgroundId)
         {
-            MessageSendMode sendMode = MessageSendMode.Reliable;
-            Message message = Message.Create(sendMode, ServerToClientId.BackgroundChange);
+            Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.BackgroundChange);
 
             message.Add(backgroundId ?? "");
 
@@ -666,8 +664,7 @@ namespace MyBlocks
 
         private static void ServerSendBackPanelChange(WorldHandler worldHandler, Vector2Int blockPosition, int backPanelIndex)
         {
-            MessageSendMode sendMode = MessageSendMode.Reliable;
-            Message message = Message.Create(sendMode, ServerToClientId.BackPanelChange);
+            Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.BackPanelChange);
 
             message.Add(blockPosition);
             message.Add(backPanelIndex);
@@ -687,8 +684,7 @@ namespace MyBlocks
 
         private static void ServerSendBlockChange(WorldHandler worldHandler, Vector2Int blockPosition, int blockIndex, BlockState state)
         {
-            MessageSendMode sendMode = MessageSendMode.Reliable;
-            Message message = Message.Create(sendMode, ServerToClientId.BlockChange);
+            Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.BlockChange);
 
             message.Add(blockPosition);
             message.Add(blockIndex);
@@ -709,8 +705,7 @@ namespace MyBlocks
 
         private static void ServerSendBlockStateChange(WorldHandler worldHandler, Vector2Int blockPosition, BlockState state)
         {
-            MessageSendMode sendMode = MessageSendMode.Reliable;
-            Message message = Message.Create(sendMode, ServerToClientId.BlockStateChange);
+            Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.BlockStateChange);
 
             message.Add(blockPosition);
             message.Add(state);
@@ -730,8 +725,7 @@ namespace MyBlocks
 
         private static void ServerSendBlockUpdate(WorldHandler worldHandler, Vector2Int blockPosition)
         {
-            MessageSendMode sendMode = MessageSendMode.Reliable;
-            Message message = Message.Create(sendMode, ServerToClientId.BlockUpdate);
+            Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.BlockUpdate);
 
             message.Add(blockPosition);
 
@@ -750,8 +744,7 @@ namespace MyBlocks
 
         private static void ServerSendWorldLogEntry(WorldHandler worldHandler, WorldChatLogEntry logEntry)
         {
-            MessageSendMode sendMode = MessageSendMode.Reliable;
-            Message message = Message.Create(sendMode, ServerToClientId.WorldLogEntry);
+            Message message = Message.Create(MessageSendMode.Reliable, ServerToClientId.WorldLogEntry);
 
             message.Add(logEntry);
 

@@ -46,7 +46,7 @@ namespace MyBlocks.PlayerAsset.Demo
         {
             // Choosing the placeholder does nothing. Any other value is a hat index, since the
             // hats were added first.
-            if (m_dropdown.value == m_dropdown.options.ToArray().Length - 1)
+            if (m_dropdown.value == m_dropdown.options.Count - 1)
             {
                 return;
             }

@@ -27,7 +27,7 @@ namespace MyBlocks.PlayerAsset.Demo
 
         public void PlayAnimation()
         {
-            if (m_dropdown.value == m_dropdown.options.ToArray().Length - 1)
+            if (m_dropdown.value == m_dropdown.options.Count - 1)
             {
                 return;
             }
