@@ -109,7 +109,7 @@ namespace MyBlocks
                     Chunk chunk = yChunks[y];
                     ChunkRendererCluster chunkRenderer = GetChunkRenderer();
                     // Chunks are placed 32 local units apart, so chunk (2, 1) sits at (64, 32).
-                    chunkRenderer.transform.localPosition = new Vector3(x, y) * 32f;
+                    chunkRenderer.transform.localPosition = new Vector3(x, y) * Chunk.Size;
                     chunkRenderer.name = $"Chunk [{x}, {y}]";
                     chunkRenderer.SetChunk(chunk);
                     chunkRenderer.SetRendering(_isRendering);
